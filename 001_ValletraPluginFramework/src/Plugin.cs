@@ -8,9 +8,8 @@ using System.Windows.Media.Imaging;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Diagnostics;
-using Valletra.Framework.UTrace;
+using UTrace;
 using Valletra.PluginFramework.InforDatasets;
-using Valletra.PluginFramework.ServiceLocators;
 
 namespace Valletra.PluginFramework
 {
@@ -308,6 +307,11 @@ namespace Valletra.PluginFramework
 						SaveGuidePageTaskInformation(pluginKey, (GuidePageTask) item, ref _PluginsInforDataset, ref _IconsInforDataset);
 					}
 
+					if (contentTaskItem != null && embeddedTaskItem == null && guidePageTaskItem == null)
+					{
+						SaveContentTaskInformation(pluginKey, contentTaskItem, ref _PluginsInforDataset);
+					}
+
 					LauncherTask launcherTaskItem = item as LauncherTask;
 					if (launcherTaskItem != null)
 					{
@@ -364,6 +368,8 @@ namespace Valletra.PluginFramework
 		public static void SavePluginsInforIntoFiles()
 		{
 			TraceOut.Info("Begin to save attributes of all plugins into plugins information files.");
+			if (_PluginInfor == null)
+				_PluginInfor = new PluginInformation();
 			PluginsInforDataset.WriteXml(_PluginInfor.PluginsInforFileFullName, System.Data.XmlWriteMode.WriteSchema);
 			IconsInforDataset.WriteXml(_PluginInfor.IconsInforFileFullName, System.Data.XmlWriteMode.WriteSchema);
 			TraceOut.Info("End to save attributes of all plugins into plugins information files.");
@@ -421,7 +427,7 @@ namespace Valletra.PluginFramework
 				task.ShowInMenus = taskItem.ShowInMenus;
 				task.State = Convert.ToInt16(taskItem.State);
 
-				if (taskItem.SubCategoryKey != string.Empty)
+				if (!string.IsNullOrEmpty(taskItem.SubCategoryKey))
 				{
 					task.SubCategoryKey = taskItem.SubCategoryKey;
 				}

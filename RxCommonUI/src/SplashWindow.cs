@@ -1,0 +1,28 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Valletra.WPF.Windows
+{
+    /// <summary>
+    /// Borderless window shown in the middle of the screen while the application loads.
+    /// </summary>
+    public class SplashWindow : Window
+    {
+        public SplashWindow()
+        {
+            WindowStyle = WindowStyle.None;
+            ResizeMode = ResizeMode.NoResize;
+            WindowStartupLocation = WindowStartupLocation.CenterScreen;
+            ShowInTaskbar = false;
+            Topmost = true;
+            Width = 400;
+            Height = 200;
+            Content = new TextBlock
+            {
+                Text = "Loading...",
+                HorizontalAlignment = HorizontalAlignment.Center,
+                VerticalAlignment = VerticalAlignment.Center
+            };
+        }
+    }
+}

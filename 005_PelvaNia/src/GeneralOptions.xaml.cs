@@ -8,7 +8,6 @@ using System.Windows.Shapes;
 using Valletra.PluginFramework;
 using PelvaNia.Framework;
 using System.Windows.Controls.Primitives;
-using Valletra.PluginFramework.Utils;
 
 using System.Windows.Markup;
 

@@ -1367,11 +1367,11 @@ namespace PelvaNia
                     {
                         if (item.TaskUIState == TaskUIState.InProgress)
                         {
-                            // Drive texts are appended with no separator, starting from null,
-                            // which concatenation treats as empty.
-                            publisherNames += item.ProgressData.DriveText;
+                            // Drive texts are joined with ", ", starting from null, which
+                            // concatenation treats as empty.
+                            publisherNames += (publisherNames == null ? "" : ", ") + item.ProgressData.DriveText;
                             ProgressInfo.CancelCommand.Execute(null, item.ProgressData.CommandTarget);
-                            this.RaiseEvent(new RoutedEventArgs(ProgressErrorCompletePanel.ShowCancelEvent));
+                            ShowCancelOnPanels(item);
                             somethingCanceled = true;
                         }
                     }
@@ -1379,6 +1379,26 @@ namespace PelvaNia
                     {
                         MessageBox.Show(this, PelvaNia.Properties.Resources.RcsProjectCancelledBySuspendFormat(RxCertificates.ProductName, publisherNames), RxCertificates.ProductName, MessageBoxButton.OK, MessageBoxImage.Information);
                     }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Raises ShowCancelEvent on each progress panel inside the element, so each shows its
+        /// cancelled view.
+        /// </summary>
+        static void ShowCancelOnPanels(DependencyObject parent)
+        {
+            for (int i = 0; i < System.Windows.Media.VisualTreeHelper.GetChildrenCount(parent); i++)
+            {
+                DependencyObject child = System.Windows.Media.VisualTreeHelper.GetChild(parent, i);
+                if (child is ProgressErrorCompletePanel)
+                {
+                    ((ProgressErrorCompletePanel)child).RaiseEvent(new RoutedEventArgs(ProgressErrorCompletePanel.ShowCancelEvent));
+                }
+                else
+                {
+                    ShowCancelOnPanels(child);
                 }
             }
         }

@@ -1,12 +1,9 @@
 using Microsoft.Win32;
 using Valletra.PluginFramework;
-using Valletra.pspi.VLPService.Interfaces;
 using Valletra.WPF.Windows;
-using Valletra.WPF.Windows.AppStyles;
 using Valletra.WPF.Windows.Interop;
 using PelvaNia.Framework;
 using PelvaNia.Properties;
-using PelvaNia.RxImport;
 using PelvaNia.Utils;
 using System;
 using System.Collections;
@@ -270,6 +267,8 @@ namespace PelvaNia
             PluginMgr.Current.PluginRegistryKey = @"Software\Valletra\ValletraCentral50\Plugins";
             string path = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
             PluginMgr.Current.PluginDirectory = System.IO.Path.Combine(path, "Plugins");
+            // The application's own tasks: the menu tasks, the category guide pages and the general options.
+            PluginMgr.Current.AddPlugin(new AppPlugin());
 
             // if we find a standalone.xml then we need to load the plugin(s) it defined and configure ourselves accordingly
             StandalonePluginDefinition spd = FindStandalonePluginDefinition();
@@ -294,6 +293,7 @@ namespace PelvaNia
             #region Start Plugin Services
             DateTime dtStartupServices = DateTime.Now;
             UTrace.TraceOut.Info("{0} Startup Plugin Services (AtStartup) ", dtStartupServices);
+            PluginMgr.Current.StartupServices(StartupKind.AtStartup);
             UTrace.TraceOut.Info(String.Format("{0} seconds elapsed starting services.", (DateTime.Now - dtStartupServices).TotalSeconds));
             #endregion
 
@@ -314,10 +314,10 @@ namespace PelvaNia
             else
             {
                 // A file argument is handled only after the window is shown and the splash is
-                // closed. A launch argument is handled here. If neither applies or navigation
-                // fails, the saved startup page is used, or Home if none is saved.
+                // closed, over the startup page shown here. A launch argument is handled here. If
+                // neither applies or navigation fails, the saved startup page is used, or Home.
                 bRunCmdLineProcess = CheckCommandLineFilesOnly(e.Args);
-                if (!bRunCmdLineProcess && !ProcessCommandLine(e.Args))
+                if (bRunCmdLineProcess || !ProcessCommandLine(e.Args))
                 {
                     string AtupKey = Settings.Default.StartupKey;
                     if (!String.IsNullOrEmpty(AtupKey))
@@ -350,6 +350,7 @@ namespace PelvaNia
             #region Start services
             dtStartupServices = DateTime.Now;
             UTrace.TraceOut.Info("{0} Startup Plugin Services (AfterStartup)", dtStartupServices);
+            PluginMgr.Current.StartupServices(StartupKind.AfterStartup);
             UTrace.TraceOut.Info(String.Format("{0} seconds elapsed Startup Plugin Services (AfterStartup)", (DateTime.Now - dtStartupServices).TotalSeconds));
 
             // This handles the file arguments that were held back earlier.
@@ -606,7 +607,7 @@ namespace PelvaNia
             win.Title = RxCertificates.ProductName;
             win.ButtonStyle = MessageBoxButton.YesNo;
             win.ImageStyle = MessageBoxImage.Asterisk;
-            win.MessageText = Properties.Resources.RcsTrialOverMsg;
+            win.MessageText = PelvaNia.Properties.Resources.RcsTrialOverMsg;
             win.WindowStartupLocation = WindowStartupLocation.CenterScreen;
             win.ShowDialog();
             if (win.MessageBoxResult == MessageBoxResult.Yes)

@@ -9,7 +9,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;     // for ExecutedRoutedEventArgs
 using System.ComponentModel;    // for DesignerProperties
 using Microsoft.Win32;      // for OpenFileDialog
-using Sonic.PluginFramework;    // for PluginMgr
+using Valletra.PluginFramework;    // for PluginMgr
 using System.Collections.Specialized;   // For StringCollection
 using PelvaNia.Framework;   // for RcTaskUI
 using Valletra.RCPlugin.RcBurnSupport;
@@ -202,7 +202,7 @@ namespace Valletra.RCPlugin.Copy
                 && !_discTask.drive.DVD9Recorder)
             {
                 sb.Append((string)TryFindResource("Copy_NoDVDDLSupport"));
-                haveSpecificText = false;
+                haveSpecificText = true;
             }
             else
                 if ((mediaType & NeedMediaType.NM_Blank) != 0
@@ -619,6 +619,7 @@ namespace Valletra.RCPlugin.Copy
             // so there is no need for our error handling.
             if (!CommonBurnDlg.TryLockPath(_discTask.drive, this))
             {
+                EnableControls();
                 return;
             }
 
@@ -643,6 +644,27 @@ namespace Valletra.RCPlugin.Copy
                     EnableControls();
                 }
             }
+        }
+
+        /// <summary>
+        /// Creates the task that burns the selected image to the selected recorder and attaches this
+        /// screen's handlers to it.
+        /// </summary>
+        private void ConfigureJob()
+        {
+            DriveList dl = this.Resources["MyDriveList"] as DriveList;
+            _recordImageTask = _engine.CreateRecordImageTask(dl.GetSelectedDrive(), _SelectImage.SelectedItem as string);
+            _discTask = _recordImageTask;
+            _discTask.OnProgress += new TaskProgressEventHandler(discTask_OnProgress);
+            _discTask.OnError += new TaskErrorEventHandler(discTask_OnError);
+            _discTask.OnComplete += new TaskEventHandler(discTask_OnComplete);
+            _discTask.OnCancelled += new TaskEventHandler(discTask_OnCancelled);
+            _discTask.OnInsertMedia += new InsertMediaEventHandler(discTask_OnInsertMedia);
+            _discTask.OnCheckMedia += new CheckMediaEventHandler(_discTask_OnCheckMedia);
+
+            // Remembered so the next burn starts with the same recorder (SelectDefaultDrive).
+            Properties.Settings.Default.LastRecorder = ((DriveItem)_DriveSelection.SelectedItem).Description;
+            Properties.Settings.Default.Save();
         }
 
         private void ConfigureVerify()

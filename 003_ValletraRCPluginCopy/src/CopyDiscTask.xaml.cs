@@ -6,9 +6,8 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Windows.Shapes;
-using Sonic.PluginFramework;
+using Valletra.PluginFramework;
 using RCEngineLib;
-using RCPluginBase;
 using PelvaNia.Framework;
 using Valletra.RCPlugin.RcBurnSupport;
 using Valletra.WPF.Windows;
@@ -16,8 +15,6 @@ using Valletra.WPF.Windows;
 using System.ComponentModel;
 using System.IO;
 using System.Windows.Resources;
-
-using Valletra.RCPlugin.Settings;
 
 namespace Valletra.RCPlugin.Copy
 {
@@ -181,7 +178,7 @@ namespace Valletra.RCPlugin.Copy
                         }
 
 			if ((srcDisc.Valid) && (srcDisc.PhysicalType == MediaPhysicalType.mptDVDPlusR_DL) && // src is (finalized?) DVD+R9
-							srcDisc.DVD9 && !srcDrive.DVDMinus9Recorder)                // and dest is dash capable drive
+							srcDisc.DVD9 && !drive.DVDMinus9Recorder)                // and dest is dash capable drive
 			{
 				if (MessageBoxResult.No == MessageBoxWindow.Show(
 					(string)this.FindResource("Copy_NeedDashRDLRecorder"),
@@ -229,13 +226,13 @@ namespace Valletra.RCPlugin.Copy
 		{
 			// A finished pass is followed by verify only when verify is enabled and the task was
 			// not cancelled. A cancelled task ejects its drive.
-			if ((_verifyEnabled && (TaskState != TaskState.Cancelled)))
+			if ((_verifyEnabled && !_cancelBurn))
 			{
 				StartVerify();
 			}
 			else
 			{
-				if (TaskState == TaskState.Cancelled)
+				if (_cancelBurn)
 				{
 					_currentDiscTask.drive.Eject(false);
 				}
@@ -257,7 +254,7 @@ namespace Valletra.RCPlugin.Copy
 					//	Yes, we really hardcode this text in.  We don't  have anything in DAL or C# that is in the proper form;  we need a strongly terminated string, but
 					//	we don't have anything that generates that, so we mangle a .format instead and leave specials uninterpreted to use 01 and also use special formatting indicaters.
 
-					int i = 11;
+					int i = 1;
 					string target = nameSansExt + String.Format(" ({0:D2})", i) + extension;
 
 					while (File.Exists(target))
@@ -297,6 +294,7 @@ namespace Valletra.RCPlugin.Copy
 
             if (!CommonBurnDlg.TryLockPath(_discRecordImage.drive, this))
             {
+            	EnableControls();
             	return;
             }
 
@@ -441,6 +439,7 @@ namespace Valletra.RCPlugin.Copy
 
                 if (!CommonBurnDlg.TryLockPath(_discCreateImage.drive, this))
                 {
+                	EnableControls();
                 	return;
                 }
 
@@ -456,6 +455,7 @@ namespace Valletra.RCPlugin.Copy
                 if (!CommonBurnDlg.TryLockPath(_discDiskCopy.drive, this) ||
                     !CommonBurnDlg.TryLockPath(_discCopyTask.SourceDrive, this))
                 {
+                	EnableControls();
                 	return;
                 }
 				_currentDiscTask = _discCopyTask as DiscTaskPx;
@@ -478,6 +478,88 @@ namespace Valletra.RCPlugin.Copy
 					EnableControls();
 				}
 			}
+		}
+
+		// Direct copy from the selected reader to the selected recorder. The verify pass runs on
+		// the task of the copy pass, which keeps its handlers.
+		private void ConfigureDirectCopyJob(StartDiscTaskType discTaskType)
+		{
+			if (discTaskType == StartDiscTaskType.sdt_Verify)
+			{
+				return;
+			}
+
+			_discCopyTask = _engine.CreateDirectDiscCopyTask((this.Resources["MyDriveList"] as DriveList).GetSelectedDrive(),
+			                                                 (this.Resources["MyRecorderList"] as DriveList).GetSelectedDrive());
+			_discDiskCopy = _discCopyTask;
+			AttachHandlers(_discDiskCopy);
+			_discDiskCopy.OnCheckMedia += new CheckMediaEventHandler(OnCheckMedia);
+			SaveSelectedDrives();
+		}
+
+		// Stage 1 of a staged copy: the source disc is saved as an image in the temporary folder;
+		// when it ends, SaveImage_discTask_OnEnd starts stage 2.
+		private void ConfigureCreateImageJob()
+		{
+			string imagePath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), string.Format("CopyDisc{0:yyyyMMdd-HHmmss}.gi", DateTime.Now));
+
+			_createImageTask = _engine.CreateCreateImageTask((this.Resources["MyDriveList"] as DriveList).GetSelectedDrive(), imagePath);
+			_discCreateImage = _createImageTask;
+			AttachHandlers(_discCreateImage);
+			_discCreateImage.OnEnd += new TaskEventHandler(SaveImage_discTask_OnEnd);
+			SaveSelectedDrives();
+		}
+
+		// Stage 2: the staged image is burned to the selected recorder. The verify pass runs on the
+		// task of the burn pass, which keeps its handlers.
+		private void ConfigureBurnImageJob(StartDiscTaskType discTaskType)
+		{
+			if (discTaskType == StartDiscTaskType.sdt_Verify)
+			{
+				return;
+			}
+
+			_recordImageTask = _engine.CreateRecordImageTask((this.Resources["MyRecorderList"] as DriveList).GetSelectedDrive(), _createImageTask.ImageFilePath);
+			_discRecordImage = _recordImageTask;
+			AttachHandlers(_discRecordImage);
+			_discRecordImage.OnCheckMedia += new CheckMediaEventHandler(OnCheckMedia);
+		}
+
+		// Called once a copy or burn pass has started on _currentDiscTask. Only the pass that ends
+		// the job reports completion: the verify pass, or the write pass when no verify follows.
+		// A write pass ends in _discTask_OnEnd, which starts the verify; a verify pass does not,
+		// so no second verify follows it.
+		private void ConfigureVerify(StartDiscTaskType discTaskType)
+		{
+			_currentDiscTask.OnComplete -= new TaskEventHandler(discTask_OnComplete);
+			_currentDiscTask.OnEnd -= new TaskEventHandler(_discTask_OnEnd);
+
+			if ((discTaskType == StartDiscTaskType.sdt_Verify) || !_verifyEnabled)
+			{
+				_currentDiscTask.OnComplete += new TaskEventHandler(discTask_OnComplete);
+			}
+			if (discTaskType != StartDiscTaskType.sdt_Verify)
+			{
+				_currentDiscTask.OnEnd += new TaskEventHandler(_discTask_OnEnd);
+			}
+		}
+
+		// The handlers every pass of a new job shares. Each new job starts without a pending cancel.
+		private void AttachHandlers(DiscTaskPx task)
+		{
+			_cancelBurn = false;
+			task.OnProgress += new TaskProgressEventHandler(discTask_OnProgress);
+			task.OnError += new TaskErrorEventHandler(discTask_OnError);
+			task.OnCancelled += new TaskEventHandler(discTask_OnCancelled);
+			task.OnInsertMedia += new InsertMediaEventHandler(discTask_OnInsertMedia);
+		}
+
+		// Remembers the chosen drives for SelectDefaultDrives.
+		private void SaveSelectedDrives()
+		{
+			Properties.Settings.Default.LastReader = ((DriveItem)_DriveSelectionSource.SelectedItem).Description;
+			Properties.Settings.Default.LastRecorder = ((DriveItem)_DriveSelectionDest.SelectedItem).Description;
+			Properties.Settings.Default.Save();
 		}
 
 		void _DriveSelectionChanged(object sender, RoutedEventArgs e)
@@ -524,7 +606,7 @@ namespace Valletra.RCPlugin.Copy
 					&& !_currentDiscTask.drive.DVD9Recorder)
 			{
 				causeText.Append((string)this.TryFindResource("Copy_NoDVDDLSupport"));
-				causeError = false;
+				causeError = true;
 			}
 
 			// If ANY DVD-R DL test.  Not supported.  ANY type media in ANY drive.

@@ -8,7 +8,7 @@ namespace Valletra.RCPlugin.Copy
     /// <summary>
     /// Interaction logic for CopyOptions.xaml
     /// </summary>
-    public partial class CopyOptions : Sonic.PluginFramework.TaskUI, Sonic.PluginFramework.ISettingsCallback
+    public partial class CopyOptions : Valletra.PluginFramework.TaskUI, Valletra.PluginFramework.ISettingsCallback
     {
 
         #region Constructors
@@ -48,6 +48,17 @@ namespace Valletra.RCPlugin.Copy
             // user's choices are dropped.
             VerifyDiscsCheckBox.GetBindingExpression(CheckBox.IsCheckedProperty).UpdateSource();
             StageImageCheckBox.GetBindingExpression(CheckBox.IsCheckedProperty).UpdateSource();
+        }
+
+        /// <summary>
+        /// handle when rc restores the default options.
+        /// The check boxes show the settings' default values; like any change on this page they
+        /// reach Settings.Default only when OnSave runs.
+        /// </summary>
+        public void OnRestoreDefaults()
+        {
+            VerifyDiscsCheckBox.IsChecked = bool.Parse((string)Settings.Default.Properties["VerifyEnabled"].DefaultValue);
+            StageImageCheckBox.IsChecked = bool.Parse((string)Settings.Default.Properties["StageEnabled"].DefaultValue);
         }
 
         #endregion

@@ -1,6 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using Sonic.PluginFramework;
+using Valletra.PluginFramework;
 using RCEngineLib;
 using System.Configuration;
 using Valletra.RCPlugin.Copy.Properties;

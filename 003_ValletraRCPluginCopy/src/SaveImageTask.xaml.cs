@@ -12,7 +12,7 @@ using Valletra.WPF.Windows;
 using Valletra.RCPlugin.Copy.Properties;
 using Valletra.RCPlugin.RcBurnSupport;
 using PelvaNia.Framework;
-using Sonic.PluginFramework;
+using Valletra.PluginFramework;
 using RCEngineLib;
 
 namespace Valletra.RCPlugin.Copy
@@ -205,6 +205,38 @@ namespace Valletra.RCPlugin.Copy
         {
         }
 
+        /// <summary>
+        /// Creates the image task that saves the disc in the selected drive to the file named in
+        /// the text box, and attaches this screen's handlers to it. Returns false when no drive is
+        /// selected.
+        /// </summary>
+        private bool ConfigureJob()
+        {
+            DriveList MyDriveList = Resources["MyDriveList"] as DriveList;
+            DrivePx source = MyDriveList.GetSelectedDrive();
+            if (source == null)
+            {
+                return false;
+            }
+
+            // Cleared per run so a cancel from the previous run does not show "canceling" text.
+            _cancelBurn = false;
+            _createImageTask = _engine.CreateCreateImageTask(source, _SelectImage.Text);
+            _discTask = _createImageTask;
+            _discTask.OnProgress += new TaskProgressEventHandler(discTask_OnProgress);
+            _discTask.OnError += new TaskErrorEventHandler(discTask_OnError);
+            _discTask.OnComplete += new TaskEventHandler(discTask_OnComplete);
+            _discTask.OnCancelled += new TaskEventHandler(discTask_OnCancelled);
+            _discTask.OnEnd += new TaskEventHandler(_discTask_OnEnd);
+            _discTask.OnInsertMedia += new InsertMediaEventHandler(discTask_OnInsertMedia);
+            _discTask.OnCheckMedia += new CheckMediaEventHandler(_discTask_OnCheckMedia);
+
+            // Remembered so the next save starts with the same drive (SelectDefaultDrive).
+            Settings.Default.LastReader = ((DriveItem)_DriveSelection.SelectedItem).Description;
+            Settings.Default.Save();
+            return true;
+        }
+
         private void _BurnButton_Click(object sender, RoutedEventArgs e)
         {
             DriveList MyDriveList = Resources["MyDriveList"] as DriveList;
@@ -315,7 +347,7 @@ namespace Valletra.RCPlugin.Copy
         {
             // A missing source gets its own read-disc message with advanced details; other errors
             // go to the shared handler.
-            if (Error.Error == (uint)ProjectResultType.projectResult_NoSource)
+            if (Error.Error == ProjectResultType.projectResult_NoSource)
             {
                 this.ErrorData.Reset();
                 this.ErrorData.Text = (string)FindResource("RcsErrorReadDisc");

@@ -43,6 +43,54 @@ namespace Valletra.RCPlugin.RcTools
         DriveInfo _DriveInfo = null;
         DiscInfo _DiscInfo = null;
 
+        const string _ImageFolder = "pack://application:,,,/ValletraRCPluginRcTools;component/Images/";
+
+        public DiscDriveInfoTask()
+        {
+            MyPlugin.LoadResources();
+            InitializeComponent();
+
+            _EnginePx = Valletra.PluginFramework.PluginMgr.Current.ServiceList["RCEngine"].GetService(typeof(EnginePxClass)) as EnginePx;
+
+            //get the drive list singleton. so we don't have to create it over and over again
+            _DriveList = TryFindResource("_DriveListData") as DriveList;
+
+            // The drive block binds DriveInfo; the disc block and the track table bind DiscInfo.
+            _DriveInfo = new DriveInfo();
+            _DiscInfo = new DiscInfo();
+            contentRegion.DataContext = _DiscInfo;
+            _Manufacturer.DataContext = _DriveInfo;
+            _Firmware.DataContext = _DriveInfo;
+            _SupportedMedia.DataContext = _DriveInfo;
+
+            _CDR_ImagePath = _ImageFolder + "CDR.png";
+            _CDROM_ImagePath = _ImageFolder + "CDROM.png";
+            _CDRW_ImagePath = _ImageFolder + "CDRW.png";
+            _Session_ImagePath = _ImageFolder + "Session.png";
+            _Track_Audio_ImagePath = _ImageFolder + "TrackAudio.png";
+            _Track_Mode1_ImagePath = _ImageFolder + "TrackMode1.png";
+            _Track_Mode2_ImagePath = _ImageFolder + "TrackMode2.png";
+            _Track_Zone_ImagePath = _ImageFolder + "TrackZone.png";
+
+            // One-shot: every Start gives a single refresh through OnTimer.
+            _IntervalTimer = new DispatcherTimer();
+            _IntervalTimer.Interval = TimeSpan.FromMilliseconds(500);
+            _IntervalTimer.Tick += new EventHandler(OnTimer);
+
+            DriveCombobox.ItemsSource = _DriveList;
+            DriveCombobox.IsSynchronizedWithCurrentItem = true;
+            DriveCombobox.SelectionChanged += new SelectionChangedEventHandler(OnDriveSelectionChanged);
+
+            _EnginePx.OnNewMedia += enginePx_OnNewMedia;
+            _EnginePx.OnNoMedia += enginePx_OnNoMedia;
+            _EnginePx.OnReading += enginePx_OnReading;
+
+            SetupDoMoreButton();
+
+            // First read, also when there is no drive to select.
+            _IntervalTimer.Start();
+        }
+
         /// <summary>
         /// Persists settings, including the ShowPreGap value bound two-way to the checkbox, when
         /// the instance is finalized.
@@ -372,13 +420,13 @@ namespace Valletra.RCPlugin.RcTools
                                 _DiscInfo.DiscType = string.Format("{0} ({1}, {2}) ", description.ToString(), album, timeSpan.ToString());
                             }
 
-                            // Sizes are shown as whole MB plus the KB remainder divided by 100.
-                            // For example, 2560 KB gives 2 MB and 512 KB, and 512 / 100 gives 5.
-                            // The remainder is 0 to 1023, so the second figure runs from 0 to 10.
+                            // Sizes are shown as whole MB plus tenths of a MB from the KB remainder.
+                            // For example, 2560 KB gives 2 MB and 512 KB, and 512 * 10 / 1024 gives 5.
+                            // The remainder is 0 to 1023, so the second figure runs from 0 to 9.
                             int freeMB = (int)(disc.FreeKB / 1024);
-                            int freeKB = (int)(disc.FreeKB - (freeMB * 1024)) / 100;
+                            int freeKB = (int)(disc.FreeKB - (freeMB * 1024)) * 10 / 1024;
                             int usedMB = (int)(disc.UsedKB / 1024);
-                            int usedKB = (int)(disc.UsedKB - (usedMB * 1024)) / 100;
+                            int usedKB = (int)(disc.UsedKB - (usedMB * 1024)) * 10 / 1024;
 
                             int freeSectors = disc.Free;
                             int usedSectors = disc.Used;
@@ -960,7 +1008,7 @@ namespace Valletra.RCPlugin.RcTools
         }
 
         /// <summary>
-        /// Decided by a track count above 1, not by counting sessions.
+        /// Decided by the first and last tracks lying in different sessions.
         /// </summary>
         protected string GetDiscMulti(DiscPx disc)
         {
@@ -970,7 +1018,7 @@ namespace Valletra.RCPlugin.RcTools
             {
                 if (!GetDiscIsDLA(disc) && !GetDiscIsPacketWriting(disc))
                 {
-                    if (disc.TrackCount > 1)
+                    if (disc.TrackCount > 1 && disc.get_Track(1).Session != disc.get_Track(disc.TrackCount).Session)
                     {
                         description = GetPluginString(disc.DVD ? "StrMultiBorder" : "StrMultiSession");
                     }

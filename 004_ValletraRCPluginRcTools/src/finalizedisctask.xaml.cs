@@ -7,11 +7,9 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using RCEngineLib;
 using Valletra.RCPlugin.RcBurnSupport;
-using Valletra.WPF.Converters;
 using Valletra.WPF.Windows;
-using Valletra.WPF.Controls;
 using PelvaNia.Framework;
-using Sonic.PluginFramework;
+using Valletra.PluginFramework;
 namespace Valletra.RCPlugin.RcTools
 {
     public partial class FinalizeDiscTask : RcTaskUI
@@ -34,10 +32,11 @@ namespace Valletra.RCPlugin.RcTools
                 {
                     // The designer has no running host, so a plugin manager is created here,
                     // because the service lookup below needs PluginMgr.Current.
-                    if (Sonic.PluginFramework.PluginMgr.Current == null)
+                    if (Valletra.PluginFramework.PluginMgr.Current == null)
                         IntializePluginMgrForDesigner(new RcBurnSupport.MyPlugin());
                 }
 
+                MyPlugin.LoadResources();
                 InitializeComponent();
             }
             catch (Exception ex)
@@ -46,7 +45,7 @@ namespace Valletra.RCPlugin.RcTools
             }
 
             // Engine Start
-            _EnginePx = Sonic.PluginFramework.PluginMgr.Current.ServiceList["RCEngine"].GetService(typeof(EnginePxClass)) as EnginePx;
+            _EnginePx = Valletra.PluginFramework.PluginMgr.Current.ServiceList["RCEngine"].GetService(typeof(EnginePxClass)) as EnginePx;
             // The panel can't work without the engine, so the user sees why before construction is
             // aborted.
             if (_EnginePx == null)
@@ -173,6 +172,52 @@ namespace Valletra.RCPlugin.RcTools
             DrivePx drive = _DriveList.GetSelectedDrive();
 
             CommonBurnDlg.HandleEjectButtonClick(drive, this);
+        }
+
+        protected void OnBurnButtonClick(object sender, RoutedEventArgs e)
+        {
+            DrivePx drive = _DriveList.GetSelectedDrive();
+
+            // If there is no selected drive do nothing
+            if (drive == null)
+            {
+                return;
+            }
+
+            // Locks the drive path so that no other task of the application uses this recorder.
+            // If TryLockPath fails a message box has already been shown.
+            if (!CommonBurnDlg.TryLockPath(drive, this))
+            {
+                return;
+            }
+
+            EnableControls(false);
+            Busy = true;
+
+            _ToolTask = _EnginePx.CreateDiscToolTask(drive, ToolTaskType.kFinalize);
+            _DiscTask = _ToolTask;
+
+            _DiscTask.OnStart += discTask_OnStart;
+            _DiscTask.OnProgress += discTask_OnProgress;
+            _DiscTask.OnInsertMedia += discTask_OnInsertMedia;
+            _DiscTask.OnError += discTask_OnError;
+            _DiscTask.OnComplete += discTask_OnComplete;
+            _DiscTask.OnEnd += discTask_OnEnd;
+
+            _ProjectResult = _DiscTask.Start(StartDiscTaskType.DT_START_BURN);
+
+            // If the result is not OK then we have an error that prevents starting
+            if (_ProjectResult != ProjectResultType.PR_WRITE_SUCCESS)
+            {
+                ShowStartupError();
+
+                // Cleanup if the task did not start up
+                if (TaskState == TaskState.TASK_STATE_NONE)
+                {
+                    UnlockJobs();
+                    EnableControls(true);
+                }
+            }
         }
 
         protected void OnDriveSelectionChanged(object sender, SelectionChangedEventArgs e)

@@ -39,7 +39,7 @@ namespace RcAudio
 
 		/// <summary>
 		/// These running totals are updated by reference in AudioHelper's estimate and cleared when
-		/// a job completes.
+		/// a job starts and when it completes.
 		/// </summary>
 		private int _SumOfSectorsPerSecond;
 		private int _NumberOfSamplesTaken;
@@ -50,6 +50,46 @@ namespace RcAudio
 		private int _IndexOfCurrentlyExtractingTrack;
 
 		#region constructor
+
+		public ConvertCDTask()
+		{
+			try
+			{
+				InitializeComponent();
+			}
+			catch (Exception ex)
+			{
+				UTrace.TraceOut.Error(ex);
+			}
+
+			// Engine Start
+			_Engine = PluginMgr.Current.ServiceList["RCEngine"].GetService(typeof(EnginePxClass)) as EnginePx;
+			// The task can't work without the engine, so the user sees why before construction is
+			// aborted.
+			if (_Engine == null)
+			{
+				MessageBoxWindow.Show(DiscTaskHelper.LoadString("RcsErrInitializing", "RCEngine", Application.Current.MainWindow.Title), MessageBoxButton.OK, MessageBoxImage.Error);
+				throw new SystemException("RCEngine failed to start.");
+			}
+
+			// The progress, complete and error panels send their commands to this task.
+			ProgressData.CommandTarget = this;
+			CompleteData.CommandTarget = this;
+			ErrorData.CommandTarget = this;
+
+			// The destination is the folder chosen last, or My Music the first time.
+			DestinationText.Tag = String.IsNullOrEmpty(Settings.Default.ExtractToDir) ? Environment.GetFolderPath(Environment.SpecialFolder.MyMusic) : Settings.Default.ExtractToDir;
+			DestinationText.Text = DestinationText.Tag.ToString();
+
+			SelectDefaultDrive();
+
+			MainUIGrid.SizeChanged += MainUIGrid_SizeChanged;
+			MainTableRegion.SizeChanged += MainTableRegion_SizeChanged;
+			TrackList.SelectionChanged += TrackList_SelectionChanged;
+			DriveCombobox.SelectionChanged += DriveCombobox_SelectionChanged;
+			_Engine.OnNoMedia += _Engine_OnNoMedia;
+			_Engine.OnNewMedia += _Engine_OnNewMedia;
+		}
 
 		private void MainUIGrid_SizeChanged(object sender, SizeChangedEventArgs e)
 		{
@@ -217,7 +257,8 @@ namespace RcAudio
 
 		private void DriveCombobox_SelectionChanged(object sender, SelectionChangedEventArgs e)
 		{
-			DisplayAlbumInfo(_Engine.get_drive(DriveCombobox.SelectedIndex));
+			if (DriveCombobox.SelectedIndex >= 0)
+				DisplayAlbumInfo(_Engine.get_drive(DriveCombobox.SelectedIndex));
 		}
 
 		private void _Engine_OnNewMedia(DrivePx drive)
@@ -301,6 +342,65 @@ namespace RcAudio
 		}
 
 		/// <summary>
+		/// Creates the engine's extract task for the selected drive, adds each selected track as a
+		/// file in the output folder (in selection order) and starts it. A refused start is shown
+		/// by ShowStartupError.
+		/// </summary>
+		private void RunJobCore()
+		{
+			_CancelBurn = false;
+			_ClearPrivateVariables();
+
+			DriveList dl = this.Resources["MyDriveList"] as DriveList;
+			Settings.Default.LastReader = (DriveCombobox.SelectedItem as DriveItem).Description;
+			Settings.Default.Save();
+
+			_ExtractTask = _Engine.CreateExtractTrackTask(dl.GetSelectedDrive());
+			_DiscTask = _ExtractTask;
+			_ExtractTask.OnFileReplace += _ExtractTask_OnFileReplace;
+			_ExtractTask.OnExtractTrackStart += _ExtractTask_OnExtractTrackStart;
+			_DiscTask.OnProgress += _DiscTask_OnProgress;
+			_DiscTask.OnError += _DiscTask_OnError;
+			_DiscTask.OnComplete += _DiscTask_OnComplete;
+			_DiscTask.OnCancelled += _DiscTask_OnCancelled;
+
+			// Keeps the application's other tasks off the drive until EnableControls unlocks it. A
+			// failed lock has already shown its message.
+			if (!CommonBurnDlg.TryLockPath(_DiscTask.drive, this))
+			{
+				EnableControls();
+				return;
+			}
+
+			string folder;
+			try
+			{
+				folder = SetupOutputPath(true);
+			}
+			catch (Exception ex)
+			{
+				UTrace.TraceOut.Error(ex);
+				ShowStartupError(ProjectResultType.PRET_DEST_CANNOT_BE_CREATED, this, _DiscTask);
+				return;
+			}
+
+			// Each track becomes "NN - Title.wav", or "Track NN.wav" when the disc gives no title.
+			foreach (ConvertTrackInfoItem item in TrackList.SelectedItems)
+			{
+				string title = DiscTaskHelper.TrimBadPathChars(item.TrackPx.title);
+				string fileName = String.IsNullOrEmpty(title) ? String.Format("Track {0:00}.wav", item.TrackNumber) : String.Format("{0:00} - {1}.wav", item.TrackNumber, title);
+				_ExtractTask.AddTrack(item.TrackNumber, Path.Combine(folder, fileName), EncoderType.ENCODER_WAV, EncoderQuality.QUALITY_CD, false);
+				_TotalSectorCount += item.TrackPx.Length;
+			}
+
+			ProjectResultType result = _DiscTask.Start(StartDiscTaskType.sdt_Normal);
+			if (result != ProjectResultType.prjNone)
+			{
+				ShowStartupError(result, this, _DiscTask);
+			}
+		}
+
+		/// <summary>
 		/// This function calculates the KBs needed by encoding all the tracks
 		/// </summary>
 		/// <returns></returns>
@@ -317,10 +417,10 @@ namespace RcAudio
 				int trackNumber;
 				foreach (ConvertTrackInfoItem item in TrackList.SelectedItems)
 				{
-					// The engine's track index is zero-based, while TrackNumber is the one-based
-					// disc track number from DisplayAlbumInfo. On an exception the sum gathered so
-					// far is returned.
-					_ExtractTask.GetTrack(item.TrackNumber - 1, out strPath, out trackNumber, out t, out q, out iKBCount, out bAdjustBitrate);
+					// RunJobCore adds the selected tracks in selection order, so an item's place in
+					// the selection is its zero-based track index in the task. On an exception the
+					// sum gathered so far is returned.
+					_ExtractTask.GetTrack(TrackList.SelectedItems.IndexOf(item), out strPath, out trackNumber, out t, out q, out iKBCount, out bAdjustBitrate);
 					lKBCount += iKBCount;
 				}
 			}
@@ -353,18 +453,18 @@ namespace RcAudio
 			if (numberOfCollisions > 1)
 			{
 				replacetype = RCEngineLib.ReplaceResultType.RETYPE_CANCEL;
-				switch (RcBurnSupport.FileReplaceDlg.Show(strMessage))
+				switch (Valletra.RCPlugin.RcBurnSupport.FileReplaceDlg.Show(strMessage))
 				{
-					case RcBurnSupport.FileReplaceDlgResult.Yes:
+					case Valletra.RCPlugin.RcBurnSupport.FileReplaceDlgResult.Yes:
 						replacetype = RCEngineLib.ReplaceResultType.RETYPE_Ok;
 						break;
-					case RcBurnSupport.FileReplaceDlgResult.No:
+					case Valletra.RCPlugin.RcBurnSupport.FileReplaceDlgResult.No:
 						replacetype = RCEngineLib.ReplaceResultType.RETYPE_Skip;
 						break;
-					case RcBurnSupport.FileReplaceDlgResult.YesToAll:
+					case Valletra.RCPlugin.RcBurnSupport.FileReplaceDlgResult.YesToAll:
 						replacetype = RCEngineLib.ReplaceResultType.RETYPE_OkToAll;
 						break;
-					case RcBurnSupport.FileReplaceDlgResult.NoToAll:
+					case Valletra.RCPlugin.RcBurnSupport.FileReplaceDlgResult.NoToAll:
 					default:
 						replacetype = RCEngineLib.ReplaceResultType.RETYPE_CANCEL;
 						break;
@@ -505,7 +605,7 @@ namespace RcAudio
 
 			TaskUIState = TaskUIState.Complete;
 
-			// Only the completion path resets the time estimate state shown here.
+			// The time estimate state is reset here and again by RunJobCore when a job starts.
 			_ClearPrivateVariables();
 		}
 
@@ -793,6 +893,10 @@ namespace RcAudio
 			if (bEject)
 			{
 				taskUI.TaskUIState = TaskUIState.ErrorAndDone;
+			}
+			else
+			{
+				taskUI.TaskUIState = TaskUIState.Error;
 			}
 		}
 	}

@@ -1,5 +1,7 @@
 using System;
+using System.Windows;
 using System.Windows.Data;
+using PelvaNia.Framework;
 
 namespace PelvaNia
 {
@@ -52,5 +54,21 @@ namespace PelvaNia
 			}
 		}
 
+	}
+
+	/// <summary>
+	/// Shows an error button when the ErrorButtons value holds the flag given as the parameter.
+	/// </summary>
+	internal class ErrorButtonsToVisibilityConverter : IValueConverter
+	{
+		public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+		{
+			return (value is ErrorButtons && ((ErrorButtons)value & (ErrorButtons)parameter) != 0) ? Visibility.Visible : Visibility.Collapsed;
+		}
+
+		public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+		{
+			throw new Exception("ConvertBack should never be called.");
+		}
 	}
 }

@@ -9,8 +9,6 @@ using System.Windows.Input;
 using System.Windows.Interop;
 using Valletra.WPF.Windows;
 using Valletra.PluginFramework;
-using Valletra.WPF.Windows.Controls;
-using Valletra.WPF.Utils;
 using Valletra.WPF.Windows.Interop;
 using System.Windows.Threading;
 using System.ComponentModel;
@@ -1371,7 +1369,7 @@ namespace PelvaNia
                             // concatenation treats as empty.
                             publisherNames += (publisherNames == null ? "" : ", ") + item.ProgressData.DriveText;
                             ProgressInfo.CancelCommand.Execute(null, item.ProgressData.CommandTarget);
-                            ShowCancelOnPanels(item);
+                            if (item.ProgressData == _ProgressPanel.ProgressData) _ProgressPanel.RaiseEvent(new RoutedEventArgs(ProgressErrorCompletePanel.ShowCancelEvent));
                             somethingCanceled = true;
                         }
                     }
@@ -1379,26 +1377,6 @@ namespace PelvaNia
                     {
                         MessageBox.Show(this, PelvaNia.Properties.Resources.RcsProjectCancelledBySuspendFormat(RxCertificates.ProductName, publisherNames), RxCertificates.ProductName, MessageBoxButton.OK, MessageBoxImage.Information);
                     }
-                }
-            }
-        }
-
-        /// <summary>
-        /// Raises ShowCancelEvent on each progress panel inside the element, so each shows its
-        /// cancelled view.
-        /// </summary>
-        static void ShowCancelOnPanels(DependencyObject parent)
-        {
-            for (int i = 0; i < System.Windows.Media.VisualTreeHelper.GetChildrenCount(parent); i++)
-            {
-                DependencyObject child = System.Windows.Media.VisualTreeHelper.GetChild(parent, i);
-                if (child is ProgressErrorCompletePanel)
-                {
-                    ((ProgressErrorCompletePanel)child).RaiseEvent(new RoutedEventArgs(ProgressErrorCompletePanel.ShowCancelEvent));
-                }
-                else
-                {
-                    ShowCancelOnPanels(child);
                 }
             }
         }

@@ -27,6 +27,7 @@ namespace Valletra.PluginFramework
         }
 
         public String Key { get; set; }
+        public String DisplayName { get; set; }
         public object WatermarkIcon { get; set; }
 
         /// <summary>

@@ -9,8 +9,8 @@ namespace Valletra.WPF.Utils
     /// </summary>
     public static class Help
     {
-        public const string HelpFile = "RC_Online_Help.chm";
-        public const string TutorialFolder = "Tutorials";
+        private const string HelpFile = "RC_Online_Help.chm";
+        private const string TutorialFolder = "Tutorials";
 
         public static bool LaunchHelp()
         {

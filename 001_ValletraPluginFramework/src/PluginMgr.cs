@@ -1987,7 +1987,8 @@ namespace Valletra.PluginFramework
                         Assembly[] listOfLoadedAssemblies = AppDomain.CurrentDomain.GetAssemblies();
                         foreach (Assembly assembly in listOfLoadedAssemblies)
                         {
-                            if (assembly.Location == filePath)
+                            // A dynamic assembly (e.g. the XmlSerializer's for a StringCollection setting) throws from Location.
+                            if (!assembly.IsDynamic && assembly.Location == filePath)
                             {
                                 newPluginAssembly = assembly;
                                 break;

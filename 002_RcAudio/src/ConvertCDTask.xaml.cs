@@ -791,7 +791,7 @@ namespace RcAudio
 				case ProjectResultType.PRET_PROJ_LACKSPACE:
 					// The space figure covers only the tracks currently selected.
 					taskUI.ErrorData.Text = RcAudio.Properties.Resources.Convert_ErrorSpaceNeededFormat(DiscTaskHelper.FormatKB(GetKBsNeeded()));
-					taskUI.ErrorData.ErrorButtons = ErrorButtons.Retry;
+					taskUI.ErrorData.ErrorButtons = ErrorButtons.Retry_Close;
 					break;
 				case ProjectResultType.PRET_INVALID_FOLDER:
 				case ProjectResultType.PRET_DEST_CANNOT_BE_CREATED:
@@ -799,7 +799,7 @@ namespace RcAudio
 					taskUI.ErrorData.ErrorButtons = ErrorButtons.Cancel;
 					break;
 				case ProjectResultType.PRET_NODRIVE:
-					taskUI.ErrorData.ErrorButtons = ErrorButtons.Retry;
+					taskUI.ErrorData.ErrorButtons = ErrorButtons.Retry_Close;
 					taskUI.ErrorData.Text = DiscTaskHelper.CreateDriveBusyString(discTask);
 					break;
 				case ProjectResultType.PRET_BADCUEFORMAT:
@@ -830,7 +830,7 @@ namespace RcAudio
 						sb.Append(error.ToString());
 					}
 					taskUI.ErrorData.Text = sb.ToString();
-					taskUI.ErrorData.ErrorButtons = ErrorButtons.Retry;
+					taskUI.ErrorData.ErrorButtons = ErrorButtons.Retry_Close;
 					break;
 			}
 
@@ -866,7 +866,7 @@ namespace RcAudio
 				{
 					case ProjectResultType.PRET_WRITEBASE_Reaf_Error:
 						taskUI.ErrorData.Text = PelvaNia.Properties.Resources.RcsErrorWriteHDD;
-						taskUI.ErrorData.ErrorButtons = ErrorButtons.Retry;
+						taskUI.ErrorData.ErrorButtons = ErrorButtons.Retry_Close;
 						taskUI.ErrorData.ShowAdvanced = true;
 						taskUI.ErrorData.AdvancedText = DiscTaskHelper.GetSenseError(taskError);
 						taskUI.ErrorData.ShowExplain = true;
@@ -882,7 +882,7 @@ namespace RcAudio
 							sb.Append(Error.Error.ToString());
 						}
 						taskUI.ErrorData.Text = sb.ToString();
-						taskUI.ErrorData.ErrorButtons = ErrorButtons.Retry;
+						taskUI.ErrorData.ErrorButtons = ErrorButtons.Retry_Close;
 						taskUI.ErrorData.ShowAdvanced = true;
 						taskUI.ErrorData.AdvancedText = DiscTaskHelper.GetSenseError(taskError);
 						taskUI.ErrorData.ShowExplain = true;

@@ -666,6 +666,10 @@ namespace Valletra.RCPlugin.Copy
 
 		public void discTask_OnCancelled()
 		{
+			// Also set when the insert-media or check-media prompt cancelled the task, so the
+			// OnEnd that follows starts neither stage 2 nor verify.
+			_cancelBurn = true;
+
 			// Only the image tasks leave a file behind to delete after cancelling.
 			if (_currentDiscTask == _recordImageTask || _currentDiscTask == _createImageTask)
 			{
@@ -764,7 +768,9 @@ namespace Valletra.RCPlugin.Copy
 		{
 			this.TaskState = PelvaNia.Framework.TaskState.Input;
 
-			if (StagedCopyEnabled() && _currentDiscTask == _discRecordImage)
+			// A failed start of stage 2 has already deleted the staged image; the copy then
+			// starts again from stage 1.
+			if (StagedCopyEnabled() && _currentDiscTask == _discRecordImage && File.Exists(_recordImageTask.ImageFilePath))
 			{
 				BurnImage(StartDiscTaskType.sdt_Normal);
 			}

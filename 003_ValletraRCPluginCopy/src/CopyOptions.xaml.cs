@@ -48,6 +48,8 @@ namespace Valletra.RCPlugin.Copy
             // user's choices are dropped.
             VerifyDiscsCheckBox.GetBindingExpression(CheckBox.IsCheckedProperty).UpdateSource();
             StageImageCheckBox.GetBindingExpression(CheckBox.IsCheckedProperty).UpdateSource();
+            // From the plugin cache MyPlugin is not loaded, so PluginMgr.SaveSettings does not save these.
+            Settings.Default.Save();
         }
 
         /// <summary>

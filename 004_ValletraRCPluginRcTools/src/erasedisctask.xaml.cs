@@ -204,6 +204,9 @@ namespace Valletra.RCPlugin.RcTools
             _DiscTask.OnError += discTask_OnError;
             _DiscTask.OnComplete += discTask_OnComplete;
             _DiscTask.OnEnd += discTask_OnEnd;
+            // A task cancelled at the insert-media prompt ends without OnComplete or OnError, so
+            // it goes back to input like the error Cancel path.
+            _DiscTask.OnCancelled += () => cmdBindingErrorCancel_Executed(this, null);
 
             _ProjectResult = _DiscTask.Start(StartDiscTaskType.DT_START_BURN);
 

@@ -67,11 +67,14 @@ namespace PelvaNia
         protected override void OnClosed(EventArgs e)
         {
             base.OnClosed(e);
-            // The option pages are kept by the plugin manager and shown again next time.
+            // The option pages are kept by the plugin manager and shown again next time, unless
+            // the dialog closes without saving: then they are dropped with their unsaved changes
+            // (a page such as CopyOptions holds its changes until OnSave, which the exit save runs).
             _OptionArea.Content = null;
             if (!_saved)
             {
                 ((ApplicationBase)Application.Current).ReloadSettings();
+                PluginMgr.Current.ActiveOptionTaskUIList.Clear();
             }
         }
     }

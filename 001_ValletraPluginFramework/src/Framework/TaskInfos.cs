@@ -89,12 +89,13 @@ namespace PelvaNia.Framework
         public bool ShowExplain { get { return _ShowExplain; } set { Set(ref _ShowExplain, value); } }
 
         /// <summary>
-        /// Clears what an earlier error set, before the next one is filled in.
+        /// Clears what an earlier error set, before the next one is filled in. The buttons fall
+        /// back to OK, so an error that sets none can still be closed.
         /// </summary>
         public void Reset()
         {
             Text = null;
-            ErrorButtons = ErrorButtons.None;
+            ErrorButtons = ErrorButtons.OK;
             ShowAdvanced = false;
             AdvancedText = null;
             ShowExplain = false;

@@ -23,12 +23,6 @@ namespace PelvaNia
             _Categories.ItemsSource = PluginMgr.Current.CategoryList;
         }
 
-        public string DefaultCategoryKey
-        {
-            get { return (string)GetValue(DefaultCategoryKeyProperty); }
-            set { SetValue(DefaultCategoryKeyProperty, value); }
-        }
-
         /// <summary>
         /// Marks the category and shows its guide page, if it has one.
         /// </summary>

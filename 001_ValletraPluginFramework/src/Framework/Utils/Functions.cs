@@ -29,9 +29,6 @@ namespace PelvaNia.Framework.Utils
             get { return GetSystemMetrics(SM_CYSCREEN); }
         }
 
-        public static double MainWindowHeight { get; private set; }
-        public static double MainWindowWidth { get; private set; }
-
         /// <summary>
         /// True when the primary screen is horizontal (landscape).
         /// </summary>
@@ -41,12 +38,10 @@ namespace PelvaNia.Framework.Utils
         }
 
         /// <summary>
-        /// Records the main window's size, which the main window reports on every change.
+        /// The main window reports its size on every change; nothing here lays out by it.
         /// </summary>
         public static void MainWindowSizeChanged(double height, double width)
         {
-            MainWindowHeight = height;
-            MainWindowWidth = width;
         }
     }
 }

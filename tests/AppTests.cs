@@ -53,7 +53,7 @@ namespace PelvaNia.Tests
         [Fact]
         public void SupportMenuOpensTheSupportRedirect()
         {
-            Assert.Equal(Functions.RedirectURL + "?type=Support&lang=" + CultureInfo.CurrentUICulture.ThreeLetterWindowsLanguageName,
+            Assert.Equal("http://www.valletra.com/redirect.aspx?type=Support&lang=" + CultureInfo.CurrentUICulture.ThreeLetterWindowsLanguageName,
                 Functions.CreateRedirectURL("Support"));
         }
     }

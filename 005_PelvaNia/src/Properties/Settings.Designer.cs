@@ -227,5 +227,17 @@ namespace PelvaNia.Properties {
                 this["WindowStartupWidth"] = value;
             }
         }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://www.valletra.com/redirect.aspx")]
+        public string RedirectURL {
+            get {
+                return ((string)(this["RedirectURL"]));
+            }
+            set {
+                this["RedirectURL"] = value;
+            }
+        }
     }
 }

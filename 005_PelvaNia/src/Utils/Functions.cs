@@ -6,11 +6,10 @@ namespace PelvaNia.Utils
 {
     /// <summary>
     /// The web addresses the application and the plugins open, and the product's build and model
-    /// information. Every address is built on RedirectURL with the page type and the user's language.
+    /// information. Every address is built on the RedirectURL setting with the page type and the user's language.
     /// </summary>
     public static class Functions
     {
-        public const string RedirectURL = "http://www.valletra.com/redirect.aspx";
         private const string ProductKeyName = @"SOFTWARE\Valletra\ValletraCentral50";
 
         /// <summary>
@@ -39,7 +38,7 @@ namespace PelvaNia.Utils
 
         private static string BuildURL(string query)
         {
-            return String.Format("{0}?{1}&lang={2}", RedirectURL, query, CultureInfo.CurrentUICulture.ThreeLetterWindowsLanguageName);
+            return String.Format("{0}?{1}&lang={2}", Properties.Settings.Default.RedirectURL, query, CultureInfo.CurrentUICulture.ThreeLetterWindowsLanguageName);
         }
 
         /// <summary>

@@ -31,10 +31,11 @@ namespace PelvaNia.Tests
         }
 
         [Fact]
-        public void PreGapTextDropsTheSignAndShowsZero()
+        public void PreGapShowsSecondsAndTenthsWithoutTheSign()
         {
-            Assert.StartsWith("(2.0) - ", Row(TrackInfoType.AudioTrack, 0, 0, -150, true).StartDisplay);
-            Assert.StartsWith("(0.0) - ", Row(TrackInfoType.AudioTrack, 0, 0, 0, true).StartDisplay);
+            // 75 sectors a second: 74 sectors are 0.99 s, 112 are 1.49 s.
+            Assert.StartsWith("(1.0) - ", Row(TrackInfoType.AudioTrack, 0, 0, 74, true).StartDisplay);
+            Assert.StartsWith("(1.5) - ", Row(TrackInfoType.AudioTrack, 0, 0, -112, true).StartDisplay);
         }
 
         [Fact]

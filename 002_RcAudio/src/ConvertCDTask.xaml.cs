@@ -577,8 +577,8 @@ namespace RcAudio
 				TaskUIState = TaskUIState.Progress;
 			}
 
-			// Once cancel is pressed, every later progress update shows the canceling text instead
-			// of the track count.
+			// Once cancel is pressed, the job's later progress updates show the canceling text
+			// instead of the track count.
 			if (_CancelBurn)
 			{
 				ProgressData.Text = PelvaNia.Properties.Resources.RcsCanceling;
@@ -742,6 +742,8 @@ namespace RcAudio
 		{
 			TaskUIState = TaskUIState.Undefined;
 			// Retry goes through the full click path, so the drive availability check runs again.
+			// The controls come back first, so a start refused there leaves the screen usable.
+			EnableControls();
 			_BurnButton_Click(sender, e);
 		}
 

@@ -202,7 +202,7 @@ namespace Valletra.RCPlugin.Copy
                 && !_discTask.drive.DVD9Recorder)
             {
                 sb.Append((string)TryFindResource("Copy_NoDVDDLSupport"));
-                haveSpecificText = true;
+                haveSpecificText = false;
             }
             else
                 if ((mediaType & NeedMediaType.NM_Blank) != 0
@@ -615,8 +615,8 @@ namespace Valletra.RCPlugin.Copy
 
             // Locks the _discTask.drive.Path so that no other application tasks using this same
             // destination recorder path begin.
-            // If the TryLockPath() call fails a message box will already have been displayed
-            // so there is no need for our error handling.
+            // If the TryLockPath() call fails a message box will already have been displayed,
+            // so only the controls are given back.
             if (!CommonBurnDlg.TryLockPath(_discTask.drive, this))
             {
                 EnableControls();

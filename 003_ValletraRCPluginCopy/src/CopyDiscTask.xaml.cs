@@ -294,6 +294,9 @@ namespace Valletra.RCPlugin.Copy
 
             if (!CommonBurnDlg.TryLockPath(_discRecordImage.drive, this))
             {
+            	// Stage 2 cannot start: back to input, and the staged image goes.
+            	this.TaskState = TaskState.Input;
+            	CleanupImage();
             	EnableControls();
             	return;
             }
@@ -606,7 +609,7 @@ namespace Valletra.RCPlugin.Copy
 					&& !_currentDiscTask.drive.DVD9Recorder)
 			{
 				causeText.Append((string)this.TryFindResource("Copy_NoDVDDLSupport"));
-				causeError = true;
+				causeError = false;
 			}
 
 			// If ANY DVD-R DL test.  Not supported.  ANY type media in ANY drive.

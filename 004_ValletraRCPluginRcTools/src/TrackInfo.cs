@@ -95,13 +95,13 @@ namespace Valletra.RCPlugin.RcTools
                     if (_IncludePreGap && InfoType == TrackInfoType.AudioTrack)
                     {
                         // This gives whole seconds at 75 sectors a second. The remainder, 0 to 74,
-                        // becomes a digit counting groups of ten sectors, rounded half up. PreGap
-                        // 112 gives 1 second, remainder 37, digit 4.
+                        // becomes tenths of a second, rounded half up and carried into the seconds.
+                        // PreGap 112 gives 1 second, remainder 37 (0.49 s), digit 5; 74 gives (1.0).
                         int pregapIndex = Math.Abs(_PreGap) / 75;
                         int pregapSector = Math.Abs(_PreGap) - (pregapIndex * 75);
-                        int pregapFrame = pregapSector / 10;
-                        pregapSector = pregapSector - (10 * pregapFrame);   // Reusing this var for speed.
-                        if (pregapSector >= 5)
+                        int pregapFrame = pregapSector * 10 / 75;
+                        pregapSector = pregapSector * 10 - (75 * pregapFrame);   // Reusing this var for speed.
+                        if (pregapSector * 2 >= 75)
                         {
                             pregapFrame++;
                             if (pregapFrame == 10)

@@ -122,6 +122,13 @@ namespace Valletra.RCPlugin.RcTools
             }
         }
 
+        // A task cancelled at the insert-media prompt ends without OnComplete or OnError, so it
+        // goes back to input like the error Cancel path.
+        protected void discTask_OnCancelled()
+        {
+            cmdBindingErrorCancel_Executed(this, null);
+        }
+
         protected void discTask_OnError(TaskErrorPx error)
         {
             StringBuilder sb = new StringBuilder();
@@ -142,6 +149,7 @@ namespace Valletra.RCPlugin.RcTools
             ErrorData.Text = sb.ToString();
             ErrorData.ErrorButtons = ErrorButtons.BUTTON_CANCEL | ErrorButtons.BUTTON_TRYAGAIN;
             ErrorData.ShowAdvanced = true;
+            ErrorData.AdvancedText = DiscTaskHelper.GetSenseError(error);
 
             TaskState = TaskState.TASK_STATE_ERROR;
 
@@ -165,6 +173,14 @@ namespace Valletra.RCPlugin.RcTools
             UnlockJobs();
             TaskState = TaskState.TASK_STATE_NONE;
             EnableControls(true);
+        }
+
+        // Back to input as Cancel does, then the job starts again through the button's path, which
+        // checks and locks the drive again.
+        protected void cmdBindingErrorRetry_Executed(object sender, ExecutedRoutedEventArgs e)
+        {
+            cmdBindingErrorCancel_Executed(sender, e);
+            OnBurnButtonClick(sender, e);
         }
 
         protected void OnEjectButtonClicked(object sender, RoutedEventArgs e)
@@ -203,9 +219,7 @@ namespace Valletra.RCPlugin.RcTools
             _DiscTask.OnError += discTask_OnError;
             _DiscTask.OnComplete += discTask_OnComplete;
             _DiscTask.OnEnd += discTask_OnEnd;
-            // A task cancelled at the insert-media prompt ends without OnComplete or OnError, so
-            // it goes back to input like the error Cancel path.
-            _DiscTask.OnCancelled += () => cmdBindingErrorCancel_Executed(this, null);
+            _DiscTask.OnCancelled += discTask_OnCancelled;
 
             _ProjectResult = _DiscTask.Start(StartDiscTaskType.DT_START_BURN);
 
@@ -309,6 +323,7 @@ namespace Valletra.RCPlugin.RcTools
                     // from this screen, unlike a failure during the run.
                     ErrorData.ErrorButtons = ErrorButtons.BUTTON_CANCEL;
                     ErrorData.ShowAdvanced = true;
+                    ErrorData.AdvancedText = _ProjectResult.ToString();
                     break;
             }
 

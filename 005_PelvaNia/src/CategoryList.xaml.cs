@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using Valletra.PluginFramework;
 
 namespace PelvaNia
@@ -50,6 +51,18 @@ namespace PelvaNia
             if (!_highlighting && _Categories.SelectedItem != null)
             {
                 SelectCategory(_Categories.SelectedItem as Category);
+            }
+        }
+
+        /// <summary>
+        /// A click on the highlighted category, which selects nothing new, shows its guide page again.
+        /// </summary>
+        private void Category_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            ListBoxItem item = (ListBoxItem)sender;
+            if (item.IsSelected)
+            {
+                SelectCategory(item.Content as Category);
             }
         }
     }

@@ -1174,6 +1174,21 @@ namespace PelvaNia
 
             if (e.Cancel == false)
             {
+                // Each active task may refuse the close, e.g. while it reads a disc.
+                foreach (TaskUI taskUI in PluginMgr.Current.ActiveTaskUIList)
+                {
+                    QueryCloseArgs queryCloseArgs = new QueryCloseArgs();
+                    RcTaskCommands.QueryClose.Execute(queryCloseArgs, taskUI);
+                    if (!queryCloseArgs.CanClose)
+                    {
+                        e.Cancel = true;
+                        break;
+                    }
+                }
+            }
+
+            if (e.Cancel == false)
+            {
                 // First gate: any busy task blocks closing. The message lists the busy tasks'
                 // names quoted and comma-separated, e.g. "A", "B".
                 if (_activeTasksView != null && !_activeTasksView.View.IsEmpty)
@@ -1733,6 +1748,35 @@ namespace PelvaNia
                 // UnableToSaveProject changes.
                 taskUI.PropertyChanged += new PropertyChangedEventHandler(taskUI_PropertyChanged);
             }
+
+            if (taskUI != null)
+            {
+                taskUI.PropertyChanged += new PropertyChangedEventHandler(taskUI_BusyChanged);
+            }
+        }
+
+        /// <summary>
+        /// A logoff or shutdown is blocked while any active task is busy, and no longer once none is.
+        /// </summary>
+        void taskUI_BusyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == "Busy")
+            {
+                bool busy = false;
+                foreach (TaskUI taskUI in PluginMgr.Current.ActiveTaskUIList)
+                {
+                    busy = busy || taskUI.Busy;
+                }
+
+                if (busy)
+                {
+                    CreateBlockReasonForShutdown();
+                }
+                else
+                {
+                    DestroyBlockReasonForShutdown();
+                }
+            }
         }
 
         void taskUI_PropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -2042,8 +2086,10 @@ namespace PelvaNia
             if (guidePage != null && guidePage.TaskInfo is GuidePageTask)
             {
                 // Stores the current guide page's category as the startup page; the one-way
-                // binding then updates the category list.
+                // binding then updates the category list. Saved at once, so a reload of the
+                // settings (Options, Cancel) keeps it.
                 PelvaNia.Properties.Settings.Default.StartupKey = guidePage.TaskInfo.CategoryKey;
+                PelvaNia.Properties.Settings.Default.Save();
             }
 
         }

@@ -267,8 +267,9 @@ namespace PelvaNia
             PluginMgr.Current.PluginRegistryKey = @"Software\Valletra\ValletraCentral50\Plugins";
             string path = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
             PluginMgr.Current.PluginDirectory = System.IO.Path.Combine(path, "Plugins");
-            // The application's own tasks: the menu tasks, the category guide pages and the general options.
-            PluginMgr.Current.AddPlugin(new AppPlugin());
+            // The plugins reference each other (e.g. RcBurnSupport): every such reference gets the one
+            // copy the framework loads from the plugin folder.
+            AppDomain.CurrentDomain.AssemblyResolve += CurrentDomain_AssemblyResolve;
 
             // if we find a standalone.xml then we need to load the plugin(s) it defined and configure ourselves accordingly
             StandalonePluginDefinition spd = FindStandalonePluginDefinition();
@@ -287,6 +288,8 @@ namespace PelvaNia
             {
                 InitializePlugins();
             }
+            // The application's own tasks: the menu tasks, the category guide pages and the general options.
+            PluginMgr.Current.AddPlugin(new AppPlugin());
             UTrace.TraceOut.Info(String.Format("{0} seconds elapsed initializing Plugins.", (DateTime.Now - dtPlugins).TotalSeconds));
             #endregion
 
@@ -492,9 +495,16 @@ namespace PelvaNia
                 }
             }
 
-            // The online-category default that was just reset serves as the fallback for this
-            // call.
-            Settings.Default.EnableOnlineCategory = PelvaNia.MainWindow.GetDefaultOnlineCategorySettingFromRegistry(Settings.Default.EnableOnlineCategory);
+            // Forced off as in ReloadSettings. Otherwise the online-category default that was just
+            // reset serves as the fallback for this call.
+            if ((!RxCertificates.ShowOnlineCategory) || PluginMgr.Current.VLPDisableOnline)
+            {
+                Settings.Default.EnableOnlineCategory = false;
+            }
+            else
+            {
+                Settings.Default.EnableOnlineCategory = PelvaNia.MainWindow.GetDefaultOnlineCategorySettingFromRegistry(Settings.Default.EnableOnlineCategory);
+            }
 
             //Restore user settings.
             Settings.Default.UEIP_GUID = uuidToken;
@@ -578,6 +588,23 @@ namespace PelvaNia
             }
 
             return bInitialized;
+        }
+        /// <summary>
+        /// Answers a reference to a plugin with the assembly of that name already loaded, else
+        /// loads it from the plugin folder the way the framework does.
+        /// </summary>
+        Assembly CurrentDomain_AssemblyResolve(object sender, ResolveEventArgs args)
+        {
+            string name = new AssemblyName(args.Name).Name;
+            foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                if (assembly.GetName().Name == name)
+                {
+                    return assembly;
+                }
+            }
+            string filePath = System.IO.Path.Combine(PluginMgr.Current.PluginDirectory, name + ".dll");
+            return File.Exists(filePath) ? Assembly.LoadFile(filePath) : null;
         }
         void InitializePlugins()
         {

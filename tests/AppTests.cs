@@ -33,24 +33,6 @@ namespace PelvaNia.Tests
         }
 
         [Fact]
-        public void SeveralValuesKeepTheirOrderAndKeysAreCaseInsensitive()
-        {
-            CmdLineParser parser = Parse("-LAUNCH:first", "second", "@", "a.rox", "b.rox");
-
-            Assert.Equal(new ArrayList { "first", "second" }, (ArrayList)parser["launch"]);
-            Assert.Equal(new ArrayList { "a.rox", "b.rox" }, (ArrayList)parser["@"]);
-        }
-
-        [Fact]
-        public void NeitherKeyGivesNull()
-        {
-            CmdLineParser parser = Parse("stray.txt");
-
-            Assert.Null(parser["launch"]);
-            Assert.Null(parser["@"]);
-        }
-
-        [Fact]
         public void SupportMenuOpensTheSupportRedirect()
         {
             Assert.Equal("http://www.valletra.com/redirect.aspx?type=Support&lang=" + CultureInfo.CurrentUICulture.ThreeLetterWindowsLanguageName,

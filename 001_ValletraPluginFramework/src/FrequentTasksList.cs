@@ -22,9 +22,9 @@ namespace Valletra.PluginFramework
 
     /// <summary>
     /// Reads a frequent tasks file, which overrides the priorities (and run counts) the plugins declare:
-    /// &lt;FrequentTasks&gt;&lt;Task Key="..." FrequentTasksPriority="0x100" CategoryFeaturedTasksPriority="2" RunCount="5"/&gt;&lt;/FrequentTasks&gt;.
-    /// Numbers are decimal or 0x-prefixed hexadecimal. A file name without a folder is looked up in the program's
-    /// application data folder, then in the application folder; a missing file gives an empty list.
+    /// &lt;FrequentTasks&gt;&lt;Task Key="..." FrequentTasksPriority="256" CategoryFeaturedTasksPriority="2" RunCount="5"/&gt;&lt;/FrequentTasks&gt;.
+    /// A file name without a folder is looked up in the program's application data folder; a missing file gives an
+    /// empty list.
     /// </summary>
     public class FrequentTasksList
     {
@@ -36,15 +36,10 @@ namespace Valletra.PluginFramework
             if (!Path.IsPathRooted(fileName))
             {
                 filePath = Path.Combine(PluginInformation.RCFolderPathInAppData, fileName);
-                if (!File.Exists(filePath))
-                {
-                    filePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, fileName);
-                }
             }
             if (File.Exists(filePath))
             {
                 XmlDocument doc = new XmlDocument();
-                doc.XmlResolver = null;
                 doc.Load(filePath);
                 foreach (XmlElement node in doc.SelectNodes("/FrequentTasks/Task"))
                 {
@@ -53,17 +48,17 @@ namespace Valletra.PluginFramework
                     item.FrequentTasksPrioritySet = node.HasAttribute("FrequentTasksPriority");
                     if (item.FrequentTasksPrioritySet)
                     {
-                        item.FrequentTasksPriority = (uint)ParseNumber(node.GetAttribute("FrequentTasksPriority"));
+                        item.FrequentTasksPriority = UInt32.Parse(node.GetAttribute("FrequentTasksPriority"), CultureInfo.InvariantCulture);
                     }
                     item.CategoryFeaturedTasksPrioritySet = node.HasAttribute("CategoryFeaturedTasksPriority");
                     if (item.CategoryFeaturedTasksPrioritySet)
                     {
-                        item.CategoryFeaturedTasksPriority = (int)ParseNumber(node.GetAttribute("CategoryFeaturedTasksPriority"));
+                        item.CategoryFeaturedTasksPriority = Int32.Parse(node.GetAttribute("CategoryFeaturedTasksPriority"), CultureInfo.InvariantCulture);
                     }
                     item.RunCountSet = node.HasAttribute("RunCount");
                     if (item.RunCountSet)
                     {
-                        item.RunCount = (int)ParseNumber(node.GetAttribute("RunCount"));
+                        item.RunCount = Int32.Parse(node.GetAttribute("RunCount"), CultureInfo.InvariantCulture);
                     }
                     _FrequentTasks.Add(item);
                 }
@@ -73,16 +68,6 @@ namespace Valletra.PluginFramework
         public List<FrequentTask> FrequentTasks
         {
             get { return _FrequentTasks; }
-        }
-
-        private static long ParseNumber(String text)
-        {
-            text = text.Trim();
-            if (text.StartsWith("0x", StringComparison.OrdinalIgnoreCase))
-            {
-                return Int64.Parse(text.Substring(2), NumberStyles.HexNumber, CultureInfo.InvariantCulture);
-            }
-            return Int64.Parse(text, CultureInfo.InvariantCulture);
         }
     }
 }

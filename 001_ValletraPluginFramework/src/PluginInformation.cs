@@ -10,8 +10,7 @@ namespace Valletra.PluginFramework
     /// <summary>
     /// The plugin information cache: PluginsInfor and IconsInfor, written by Plugin.SavePluginsInforIntoFiles as
     /// DataSet XML into RCFolderPathInAppData, read here (on first use) so that the next launch can add the plugins
-    /// without loading them. The success tag records the size and write time of both files once they are written;
-    /// the cache is valid only while both files still match it.
+    /// without loading them. The success tag is written once both files are written.
     /// </summary>
     public class PluginInformation
     {
@@ -52,20 +51,12 @@ namespace Valletra.PluginFramework
 
         public void WriteInfoFilesSuccessTag()
         {
-            File.WriteAllText(SuccessTagFileFullName, FilesStamp());
+            File.WriteAllText(SuccessTagFileFullName, String.Empty);
         }
 
         public Boolean IsSuccessWriteInfoFile()
         {
-            return File.Exists(SuccessTagFileFullName) && File.Exists(PluginsInforFileFullName) && File.Exists(IconsInforFileFullName)
-                && File.ReadAllText(SuccessTagFileFullName) == FilesStamp();
-        }
-
-        private String FilesStamp()
-        {
-            FileInfo plugins = new FileInfo(PluginsInforFileFullName);
-            FileInfo icons = new FileInfo(IconsInforFileFullName);
-            return String.Format("{0}:{1};{2}:{3}", plugins.Length, plugins.LastWriteTimeUtc.Ticks, icons.Length, icons.LastWriteTimeUtc.Ticks);
+            return File.Exists(SuccessTagFileFullName);
         }
 
         private PluginsInfor Plugins

@@ -1353,7 +1353,7 @@ namespace Valletra.PluginFramework
                 contentTask.ClassName = contentTaskInforRow.ClassName;
                 if (contentTaskInforRow.ContentUri != String.Empty)
                 {
-                    contentTask.ContentUri = new Uri(contentTaskInforRow.ContentUri, UriKind.RelativeOrAbsolute);
+                    contentTask.ContentUri = new Uri(contentTaskInforRow.ContentUri);
                 }
                 contentTask.ProjectSaveEnabled = contentTaskInforRow.ProjectSaveEnabled;
             }
@@ -1395,7 +1395,7 @@ namespace Valletra.PluginFramework
                 optionTask.ClassName = contentTaskInforRow.ClassName;
                 if (contentTaskInforRow.ContentUri != String.Empty)
                 {
-                    optionTask.ContentUri = new Uri(contentTaskInforRow.ContentUri, UriKind.RelativeOrAbsolute);
+                    optionTask.ContentUri = new Uri(contentTaskInforRow.ContentUri);
                 }
                 optionTask.ProjectSaveEnabled = contentTaskInforRow.ProjectSaveEnabled;
             }
@@ -1451,7 +1451,7 @@ namespace Valletra.PluginFramework
                 embeddedTask.ClassName = contentTaskInforRow.ClassName;
                 if (contentTaskInforRow.ContentUri != String.Empty)
                 {
-                    embeddedTask.ContentUri = new Uri(contentTaskInforRow.ContentUri, UriKind.RelativeOrAbsolute);
+                    embeddedTask.ContentUri = new Uri(contentTaskInforRow.ContentUri);
                 }
                 embeddedTask.ProjectSaveEnabled = contentTaskInforRow.ProjectSaveEnabled;
             }
@@ -1561,7 +1561,7 @@ namespace Valletra.PluginFramework
                 guidePageTask.ClassName = contentTaskInforRow.ClassName;
                 if (contentTaskInforRow.ContentUri != String.Empty)
                 {
-                    guidePageTask.ContentUri = new Uri(contentTaskInforRow.ContentUri, UriKind.RelativeOrAbsolute);
+                    guidePageTask.ContentUri = new Uri(contentTaskInforRow.ContentUri);
                 }
                 guidePageTask.ProjectSaveEnabled = contentTaskInforRow.ProjectSaveEnabled;
             }
@@ -1940,16 +1940,6 @@ namespace Valletra.PluginFramework
                             }
 
                         }
-                        // remove the old plugin's option tasks, services and read-only settings, which AddPlugin adds again
-                        foreach (OptionTask o in newPlugin.OptionItems)
-                        {
-                            Current.OptionTaskList.Remove(Current.OptionTaskList[o.Key]);
-                        }
-                        foreach (Service s in newPlugin.ServiceItems)
-                        {
-                            Current.ServiceList.Remove(Current.ServiceList[s.Key]);
-                        }
-                        Current.ReadOnlySettings.Remove(reloadedPluginKey);
                         // add back newly loaded plugin
                         Current.AddPlugin(newPlugin);
                     }

@@ -107,7 +107,6 @@ namespace Valletra.PluginFramework
 
     public interface IReadOnlySettings
     {
-        object this[String property] { get; }
     }
 
     public interface IReadOnlySettingsProvider

@@ -20,12 +20,11 @@ namespace Valletra.PluginFramework
     }
 
     /// <summary>
-    /// How often the UI of an embedded task is created: once and reused, or on every selection.
+    /// How often the UI of an embedded task is created: once and reused.
     /// </summary>
     public enum CreateKind
     {
-        OnlyOnce,
-        Multiple
+        OnlyOnce
     }
 
     /// <summary>
@@ -49,7 +48,6 @@ namespace Valletra.PluginFramework
         public Task()
         {
             _FileAssociationList = new List<FileAssociation>();
-            EnableWriteTrackingInfo = true;
         }
 
         public String Key { get; set; }

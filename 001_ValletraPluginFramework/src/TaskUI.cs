@@ -79,8 +79,7 @@ namespace Valletra.PluginFramework
         /// <summary>
         /// Creates the UI of a content task: an object of class ClassName (for a guide page showing a local HTML
         /// page, FullTypeName) from ClassAssembly, which is loaded from ClassAssemblyLocation in the plugin folder
-        /// when the task came from the plugin information cache; without a class name, the XAML at ContentUri.
-        /// Returns null when the class is not a TaskUI.
+        /// when the task came from the plugin information cache. Returns null when the class is not a TaskUI.
         /// </summary>
         public static TaskUI CreateUI(ContentTask taskItem)
         {
@@ -98,10 +97,6 @@ namespace Valletra.PluginFramework
                 {
                     taskUI = taskItem.ClassAssembly.CreateInstance(className) as TaskUI;
                 }
-            }
-            else if (taskItem.ContentUri != null)
-            {
-                taskUI = Application.LoadComponent(taskItem.ContentUri) as TaskUI;
             }
 
             if (taskUI != null)

@@ -11,6 +11,7 @@ using System.Windows.Controls.Primitives;
 
 using System.Windows.Markup;
 
+using Valletra.WPF.Utils;
 using UTrace;
 using PelvaNia.Utils;
 using System.Runtime.InteropServices;

@@ -8,7 +8,7 @@ namespace PelvaNia
 {
     /// <summary>
     /// The options dialog: the option pages of the plugin manager, opened at the page of the task
-    /// that asked for it. Apply and OK save the settings; closing without saving reloads them, since
+    /// that asked for it. OK saves the settings; closing without saving reloads them, since
     /// the pages write their settings as they are changed.
     /// </summary>
     public partial class MainOptions : Window
@@ -45,11 +45,6 @@ namespace PelvaNia
             {
                 _OptionArea.Content = PluginMgr.Current.SelectTask(optionTask);
             }
-        }
-
-        private void Apply_Click(object sender, RoutedEventArgs e)
-        {
-            ((ApplicationBase)Application.Current).SaveSettings();
         }
 
         private void OK_Click(object sender, RoutedEventArgs e)

@@ -9,6 +9,8 @@ using System.Windows.Input;
 using System.Windows.Interop;
 using Valletra.WPF.Windows;
 using Valletra.PluginFramework;
+using Valletra.WPF.Windows.Controls;
+using Valletra.WPF.Utils;
 using Valletra.WPF.Windows.Interop;
 using System.Windows.Threading;
 using System.ComponentModel;

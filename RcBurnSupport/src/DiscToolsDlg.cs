@@ -25,7 +25,7 @@ namespace Valletra.RCPlugin.RcBurnSupport
     public class DiscToolsDlg : Window
     {
         private readonly DiscToolTaskPx _Task;
-        private readonly ProgressBar _Progress = new ProgressBar { Height = 18, Minimum = 0, Maximum = 100, Margin = new Thickness(0, 10, 0, 0) };
+        private readonly ProgressBar _Progress = new ProgressBar();
         private bool _Running;
 
         public DiscToolsDlg(DrivePx drive, ToolTaskType toolType)
@@ -41,10 +41,24 @@ namespace Valletra.RCPlugin.RcBurnSupport
                 WindowStartupLocation = WindowStartupLocation.CenterOwner;
             }
 
-            Button cancel = new Button { Content = DiscTaskHelper.LoadString("RcsCancel"), MinWidth = 75, IsCancel = true, HorizontalAlignment = HorizontalAlignment.Right, Margin = new Thickness(0, 15, 0, 0) };
-            cancel.Click += delegate { Close(); };
-            StackPanel body = new StackPanel { Margin = new Thickness(15), Width = 360 };
-            body.Children.Add(new TextBlock { Text = DiscTaskHelper.LoadString("RcsDiscToolRunning", drive.GetDescription(PluginMgr.Current.Language)), TextWrapping = TextWrapping.Wrap });
+            Button cancel = new Button();
+            cancel.Content = DiscTaskHelper.LoadString("RcsCancel");
+            cancel.MinWidth = 75;
+            cancel.IsCancel = true;
+            cancel.HorizontalAlignment = HorizontalAlignment.Right;
+            cancel.Margin = new Thickness(0, 15, 0, 0);
+            cancel.Click += new RoutedEventHandler(Cancel_Click);
+            StackPanel body = new StackPanel();
+            body.Margin = new Thickness(15);
+            body.Width = 360;
+            TextBlock text = new TextBlock();
+            text.Text = DiscTaskHelper.LoadString("RcsDiscToolRunning", drive.GetDescription(PluginMgr.Current.Language));
+            text.TextWrapping = TextWrapping.Wrap;
+            body.Children.Add(text);
+            _Progress.Height = 18;
+            _Progress.Minimum = 0;
+            _Progress.Maximum = 100;
+            _Progress.Margin = new Thickness(0, 10, 0, 0);
             body.Children.Add(_Progress);
             body.Children.Add(cancel);
             Content = body;
@@ -52,8 +66,8 @@ namespace Valletra.RCPlugin.RcBurnSupport
             _Task = MyPlugin.Engine.CreateDiscToolTask(drive, toolType);
             _Task.OnProgress += Task_OnProgress;
             _Task.OnInsertMedia += Task_OnInsertMedia;
-            _Task.OnComplete += delegate { End(DiscToolsDlgResult.kDiscToolsSuccessfull); };
-            _Task.OnCancelled += delegate { End(DiscToolsDlgResult.kDiscToolsCancelled); };
+            _Task.OnComplete += Task_OnComplete;
+            _Task.OnCancelled += Task_OnCancelled;
             _Task.OnError += Task_OnError;
             Loaded += DiscToolsDlg_Loaded;
         }
@@ -71,6 +85,21 @@ namespace Valletra.RCPlugin.RcBurnSupport
             MessageBoxWindow.Show(result == ProjectResultType.kePR_DriveBusy ? DiscTaskHelper.CreateDriveBusyString(_Task) : DiscTaskHelper.LoadString("RcsErrDiscTool", result),
                 MessageBoxButton.OK, MessageBoxImage.Error);
             End(DiscToolsDlgResult.kDiscToolsFailed);
+        }
+
+        private void Cancel_Click(object sender, RoutedEventArgs e)
+        {
+            Close();
+        }
+
+        private void Task_OnComplete()
+        {
+            End(DiscToolsDlgResult.kDiscToolsSuccessfull);
+        }
+
+        private void Task_OnCancelled()
+        {
+            End(DiscToolsDlgResult.kDiscToolsCancelled);
         }
 
         private void Task_OnProgress(TaskProgressPx progress)

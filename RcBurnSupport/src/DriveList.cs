@@ -1,5 +1,4 @@
 using System.Collections.ObjectModel;
-using System.ComponentModel;
 using System.Windows.Data;
 using RCEngineLib;
 using Valletra.PluginFramework;
@@ -28,11 +27,6 @@ namespace Valletra.RCPlugin.RcBurnSupport
         public DriveList()
         {
             _Engine = MyPlugin.Engine;
-            if (_Engine != null)
-            {
-                _Engine.OnNewMedia += Engine_OnMediaChanged;
-                _Engine.OnNoMedia += Engine_OnMediaChanged;
-            }
             Fill();
         }
 
@@ -71,24 +65,13 @@ namespace Valletra.RCPlugin.RcBurnSupport
                 }
             }
         }
-
-        private void Engine_OnMediaChanged(DrivePx drive)
-        {
-            foreach (DriveItem item in this)
-            {
-                if (item.Drive.index == drive.index)
-                {
-                    item.Refresh();
-                }
-            }
-        }
     }
 
     /// <summary>
     /// One drive of a DriveList. Description is the drive's name in the program's language (what
     /// the plugins save as the last drive used); Path identifies the drive.
     /// </summary>
-    public class DriveItem : INotifyPropertyChanged
+    public class DriveItem
     {
         public DriveItem(DrivePx drive)
         {
@@ -96,26 +79,12 @@ namespace Valletra.RCPlugin.RcBurnSupport
             Description = drive.GetDescription(PluginMgr.Current.Language);
         }
 
-        public event PropertyChangedEventHandler PropertyChanged;
-
         public DrivePx Drive { get; private set; }
         public string Description { get; private set; }
 
         public string Path
         {
             get { return Drive.Path; }
-        }
-
-        /// <summary>
-        /// Reads the description again after the media in the drive changed.
-        /// </summary>
-        internal void Refresh()
-        {
-            Description = Drive.GetDescription(PluginMgr.Current.Language);
-            if (PropertyChanged != null)
-            {
-                PropertyChanged(this, new PropertyChangedEventArgs("Description"));
-            }
         }
 
         public override string ToString()

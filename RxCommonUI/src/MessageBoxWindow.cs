@@ -24,7 +24,6 @@ namespace Valletra.WPF.Windows
 
         private ButtonIdx _FocusedButton = ButtonIdx.First;
         private CheckBox _DontShowAgain;
-        private MessageBoxResult _EscapeResult;
 
         public MessageBoxWindow()
         {
@@ -69,7 +68,9 @@ namespace Valletra.WPF.Windows
         public static MessageBoxResult Show(string title, string text, MessageBoxButton button, MessageBoxImage image, out bool dontShowAgain)
         {
             MessageBoxWindow win = Create(title, text, button, image);
-            win._DontShowAgain = new CheckBox { Content = "Do not show this message again", Margin = new Thickness(0, 10, 0, 0) };
+            win._DontShowAgain = new CheckBox();
+            win._DontShowAgain.Content = "Do not show this message again";
+            win._DontShowAgain.Margin = new Thickness(0, 10, 0, 0);
             win.ShowDialog();
             dontShowAgain = win._DontShowAgain.IsChecked == true;
             return win.MessageBoxResult;
@@ -102,33 +103,41 @@ namespace Valletra.WPF.Windows
         {
             base.OnSourceInitialized(e);
 
-            StackPanel buttons = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right, Margin = new Thickness(0, 15, 0, 0) };
+            StackPanel buttons = new StackPanel();
+            buttons.Orientation = Orientation.Horizontal;
+            buttons.HorizontalAlignment = HorizontalAlignment.Right;
+            buttons.Margin = new Thickness(0, 15, 0, 0);
             switch (ButtonStyle)
             {
                 case MessageBoxButton.OK:
-                    AddButton(buttons, "OK", MessageBoxResult.OK, true);
+                    AddButton(buttons, "OK", MessageBoxResult.OK);
                     break;
                 case MessageBoxButton.OKCancel:
-                    AddButton(buttons, "OK", MessageBoxResult.OK, false);
-                    AddButton(buttons, "Cancel", MessageBoxResult.Cancel, true);
+                    AddButton(buttons, "OK", MessageBoxResult.OK);
+                    AddButton(buttons, "Cancel", MessageBoxResult.Cancel);
                     break;
                 case MessageBoxButton.YesNo:
-                    AddButton(buttons, "Yes", MessageBoxResult.Yes, false);
-                    AddButton(buttons, "No", MessageBoxResult.No, true);
+                    AddButton(buttons, "Yes", MessageBoxResult.Yes);
+                    AddButton(buttons, "No", MessageBoxResult.No);
                     break;
                 case MessageBoxButton.YesNoCancel:
-                    AddButton(buttons, "Yes", MessageBoxResult.Yes, false);
-                    AddButton(buttons, "No", MessageBoxResult.No, false);
-                    AddButton(buttons, "Cancel", MessageBoxResult.Cancel, true);
+                    AddButton(buttons, "Yes", MessageBoxResult.Yes);
+                    AddButton(buttons, "No", MessageBoxResult.No);
+                    AddButton(buttons, "Cancel", MessageBoxResult.Cancel);
                     break;
             }
             int focused = (int)_FocusedButton < buttons.Children.Count ? (int)_FocusedButton : 0;
             Button focusedButton = (Button)buttons.Children[focused];
             focusedButton.IsDefault = true;
-            focusedButton.Loaded += delegate { focusedButton.Focus(); };
+            focusedButton.Loaded += new RoutedEventHandler(FocusedButton_Loaded);
 
-            StackPanel body = new StackPanel { Margin = new Thickness(15), MaxWidth = 500 };
-            body.Children.Add(new TextBlock { Text = MessageText, TextWrapping = TextWrapping.Wrap });
+            StackPanel body = new StackPanel();
+            body.Margin = new Thickness(15);
+            body.MaxWidth = 500;
+            TextBlock message = new TextBlock();
+            message.Text = MessageText;
+            message.TextWrapping = TextWrapping.Wrap;
+            body.Children.Add(message);
             if (_DontShowAgain != null)
             {
                 body.Children.Add(_DontShowAgain);
@@ -139,7 +148,11 @@ namespace Valletra.WPF.Windows
             Icon icon = GetIcon(ImageStyle);
             if (icon != null)
             {
-                System.Windows.Controls.Image image = new System.Windows.Controls.Image { Width = 32, Height = 32, Margin = new Thickness(15, 15, 0, 15), VerticalAlignment = VerticalAlignment.Top };
+                System.Windows.Controls.Image image = new System.Windows.Controls.Image();
+                image.Width = 32;
+                image.Height = 32;
+                image.Margin = new Thickness(15, 15, 0, 15);
+                image.VerticalAlignment = VerticalAlignment.Top;
                 image.Source = Imaging.CreateBitmapSourceFromHIcon(icon.Handle, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
                 content.Children.Add(image);
             }
@@ -148,31 +161,28 @@ namespace Valletra.WPF.Windows
         }
 
         /// <summary>
-        /// Escape answers like the last button (OK, No or Cancel).
+        /// The button keeps its result in Tag.
         /// </summary>
-        private void AddButton(Panel panel, string text, MessageBoxResult result, bool isEscape)
+        private void AddButton(Panel panel, string text, MessageBoxResult result)
         {
-            if (isEscape)
-            {
-                _EscapeResult = result;
-            }
-            Button button = new Button { Content = text, MinWidth = 75, Margin = new Thickness(8, 0, 0, 0) };
-            button.Click += delegate
-            {
-                MessageBoxResult = result;
-                Close();
-            };
+            Button button = new Button();
+            button.Content = text;
+            button.MinWidth = 75;
+            button.Margin = new Thickness(8, 0, 0, 0);
+            button.Tag = result;
+            button.Click += new RoutedEventHandler(Button_Click);
             panel.Children.Add(button);
         }
 
-        protected override void OnKeyDown(System.Windows.Input.KeyEventArgs e)
+        private void Button_Click(object sender, RoutedEventArgs e)
         {
-            base.OnKeyDown(e);
-            if (e.Key == System.Windows.Input.Key.Escape)
-            {
-                MessageBoxResult = _EscapeResult;
-                Close();
-            }
+            MessageBoxResult = (MessageBoxResult)((Button)sender).Tag;
+            Close();
+        }
+
+        private void FocusedButton_Loaded(object sender, RoutedEventArgs e)
+        {
+            ((Button)sender).Focus();
         }
 
         private static Icon GetIcon(MessageBoxImage image)

@@ -17,12 +17,11 @@ namespace Valletra.WPF.Windows
             Topmost = true;
             Width = 400;
             Height = 200;
-            Content = new TextBlock
-            {
-                Text = "Loading...",
-                HorizontalAlignment = HorizontalAlignment.Center,
-                VerticalAlignment = VerticalAlignment.Center
-            };
+            TextBlock text = new TextBlock();
+            text.Text = "Loading...";
+            text.HorizontalAlignment = HorizontalAlignment.Center;
+            text.VerticalAlignment = VerticalAlignment.Center;
+            Content = text;
         }
     }
 }

@@ -80,7 +80,7 @@ namespace PelvaNia.Framework
                     uiState = TaskUIState.Error;
                     break;
                 default:
-                    // Input, Cancelled and RequestExit go back to the screen itself.
+                    // Input and RequestExit go back to the screen itself.
                     uiState = TaskUIState.Normal;
                     break;
             }

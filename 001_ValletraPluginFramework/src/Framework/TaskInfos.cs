@@ -1,5 +1,4 @@
 using System.ComponentModel;
-using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Input;
 
@@ -18,15 +17,18 @@ namespace PelvaNia.Framework
         public IInputElement CommandTarget
         {
             get { return _CommandTarget; }
-            set { Set(ref _CommandTarget, value); }
+            set
+            {
+                _CommandTarget = value;
+                OnPropertyChanged("CommandTarget");
+            }
         }
 
-        protected void Set<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
+        protected void OnPropertyChanged(string property)
         {
-            field = value;
             if (PropertyChanged != null)
             {
-                PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
+                PropertyChanged(this, new PropertyChangedEventArgs(property));
             }
         }
     }
@@ -48,15 +50,95 @@ namespace PelvaNia.Framework
         private string _DriveText;
         private Visibility _SpeedValuesVisibility = Visibility.Visible;
 
-        public bool IsCancelEnabled { get { return _IsCancelEnabled; } set { Set(ref _IsCancelEnabled, value); } }
-        public double CurrentSpeed { get { return _CurrentSpeed; } set { Set(ref _CurrentSpeed, value); } }
-        public double TargetSpeed { get { return _TargetSpeed; } set { Set(ref _TargetSpeed, value); } }
-        public int Percent { get { return _Percent; } set { Set(ref _Percent, value); } }
-        public int SecondsLeft { get { return _SecondsLeft; } set { Set(ref _SecondsLeft, value); } }
-        public string Text { get { return _Text; } set { Set(ref _Text, value); } }
-        public string AdditionalText { get { return _AdditionalText; } set { Set(ref _AdditionalText, value); } }
-        public string DriveText { get { return _DriveText; } set { Set(ref _DriveText, value); } }
-        public Visibility SpeedValuesVisibility { get { return _SpeedValuesVisibility; } set { Set(ref _SpeedValuesVisibility, value); } }
+        public bool IsCancelEnabled
+        {
+            get { return _IsCancelEnabled; }
+            set
+            {
+                _IsCancelEnabled = value;
+                OnPropertyChanged("IsCancelEnabled");
+            }
+        }
+
+        public double CurrentSpeed
+        {
+            get { return _CurrentSpeed; }
+            set
+            {
+                _CurrentSpeed = value;
+                OnPropertyChanged("CurrentSpeed");
+            }
+        }
+
+        public double TargetSpeed
+        {
+            get { return _TargetSpeed; }
+            set
+            {
+                _TargetSpeed = value;
+                OnPropertyChanged("TargetSpeed");
+            }
+        }
+
+        public int Percent
+        {
+            get { return _Percent; }
+            set
+            {
+                _Percent = value;
+                OnPropertyChanged("Percent");
+            }
+        }
+
+        public int SecondsLeft
+        {
+            get { return _SecondsLeft; }
+            set
+            {
+                _SecondsLeft = value;
+                OnPropertyChanged("SecondsLeft");
+            }
+        }
+
+        public string Text
+        {
+            get { return _Text; }
+            set
+            {
+                _Text = value;
+                OnPropertyChanged("Text");
+            }
+        }
+
+        public string AdditionalText
+        {
+            get { return _AdditionalText; }
+            set
+            {
+                _AdditionalText = value;
+                OnPropertyChanged("AdditionalText");
+            }
+        }
+
+        public string DriveText
+        {
+            get { return _DriveText; }
+            set
+            {
+                _DriveText = value;
+                OnPropertyChanged("DriveText");
+            }
+        }
+
+        public Visibility SpeedValuesVisibility
+        {
+            get { return _SpeedValuesVisibility; }
+            set
+            {
+                _SpeedValuesVisibility = value;
+                OnPropertyChanged("SpeedValuesVisibility");
+            }
+        }
     }
 
     public class CompleteInfo : TaskInfoBase
@@ -67,11 +149,55 @@ namespace PelvaNia.Framework
         private bool _ShowSave;
         private string _Text;
 
-        public bool ShowDone { get { return _ShowDone; } set { Set(ref _ShowDone, value); } }
-        public bool ShowDiscLabeler { get { return _ShowDiscLabeler; } set { Set(ref _ShowDiscLabeler, value); } }
-        public bool ShowMakeAnother { get { return _ShowMakeAnother; } set { Set(ref _ShowMakeAnother, value); } }
-        public bool ShowSave { get { return _ShowSave; } set { Set(ref _ShowSave, value); } }
-        public string Text { get { return _Text; } set { Set(ref _Text, value); } }
+        public bool ShowDone
+        {
+            get { return _ShowDone; }
+            set
+            {
+                _ShowDone = value;
+                OnPropertyChanged("ShowDone");
+            }
+        }
+
+        public bool ShowDiscLabeler
+        {
+            get { return _ShowDiscLabeler; }
+            set
+            {
+                _ShowDiscLabeler = value;
+                OnPropertyChanged("ShowDiscLabeler");
+            }
+        }
+
+        public bool ShowMakeAnother
+        {
+            get { return _ShowMakeAnother; }
+            set
+            {
+                _ShowMakeAnother = value;
+                OnPropertyChanged("ShowMakeAnother");
+            }
+        }
+
+        public bool ShowSave
+        {
+            get { return _ShowSave; }
+            set
+            {
+                _ShowSave = value;
+                OnPropertyChanged("ShowSave");
+            }
+        }
+
+        public string Text
+        {
+            get { return _Text; }
+            set
+            {
+                _Text = value;
+                OnPropertyChanged("Text");
+            }
+        }
     }
 
     public class ErrorInfo : TaskInfoBase
@@ -82,11 +208,55 @@ namespace PelvaNia.Framework
         private string _AdvancedText;
         private bool _ShowExplain;
 
-        public ErrorButtons ErrorButtons { get { return _ErrorButtons; } set { Set(ref _ErrorButtons, value); } }
-        public string Text { get { return _Text; } set { Set(ref _Text, value); } }
-        public bool ShowAdvanced { get { return _ShowAdvanced; } set { Set(ref _ShowAdvanced, value); } }
-        public string AdvancedText { get { return _AdvancedText; } set { Set(ref _AdvancedText, value); } }
-        public bool ShowExplain { get { return _ShowExplain; } set { Set(ref _ShowExplain, value); } }
+        public ErrorButtons ErrorButtons
+        {
+            get { return _ErrorButtons; }
+            set
+            {
+                _ErrorButtons = value;
+                OnPropertyChanged("ErrorButtons");
+            }
+        }
+
+        public string Text
+        {
+            get { return _Text; }
+            set
+            {
+                _Text = value;
+                OnPropertyChanged("Text");
+            }
+        }
+
+        public bool ShowAdvanced
+        {
+            get { return _ShowAdvanced; }
+            set
+            {
+                _ShowAdvanced = value;
+                OnPropertyChanged("ShowAdvanced");
+            }
+        }
+
+        public string AdvancedText
+        {
+            get { return _AdvancedText; }
+            set
+            {
+                _AdvancedText = value;
+                OnPropertyChanged("AdvancedText");
+            }
+        }
+
+        public bool ShowExplain
+        {
+            get { return _ShowExplain; }
+            set
+            {
+                _ShowExplain = value;
+                OnPropertyChanged("ShowExplain");
+            }
+        }
 
         /// <summary>
         /// Clears what an earlier error set, before the next one is filled in. The buttons fall

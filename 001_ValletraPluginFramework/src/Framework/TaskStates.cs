@@ -22,8 +22,6 @@ namespace PelvaNia.Framework
         Complete = 2,
         TASK_STATE_COMPLETE = Complete,
 
-        Cancelled = 3,
-
         /// <summary>The job could not start; it may be tried again.</summary>
         Retry = 4,
         TASK_STATE_STARTUP_ERROR = Retry,
@@ -66,7 +64,6 @@ namespace PelvaNia.Framework
     [Flags]
     public enum ErrorButtons
     {
-        None = 0,
         OK = 0x1,
         Cancel = 0x2,
         BUTTON_CANCEL = Cancel,

@@ -4,9 +4,9 @@ namespace PelvaNia.Utils
 {
     /// <summary>
     /// Splits a command line into keys, each with an ArrayList of its values. "/key" or "-key" starts
-    /// a key (names are lower-cased; "/key:value" or "/key=value" also gives a value) and the
-    /// arguments after it are its values. "@file" puts the file under the key "@", and a lone "@"
-    /// takes the arguments after it. Arguments before any key are ignored.
+    /// a key (names are lower-cased) and the arguments after it are its values. "@file" puts the
+    /// file under the key "@", and a lone "@" takes the arguments after it. Arguments before any
+    /// key are ignored.
     /// E.g. /launch 449C3C1A-1A04-49d2-A69F-4A53A4D8F199 gives this["launch"] = { "449C3C1A-..." }.
     /// </summary>
     public class CmdLineParser
@@ -26,13 +26,7 @@ namespace PelvaNia.Utils
                 }
                 else if (arg.StartsWith("/") || arg.StartsWith("-"))
                 {
-                    int separator = arg.IndexOfAny(new char[] { ':', '=' });
-                    string key = (separator < 0) ? arg.Substring(1) : arg.Substring(1, separator - 1);
-                    values = GetValues(key.ToLower());
-                    if (separator >= 0)
-                    {
-                        AddValue(values, arg.Substring(separator + 1));
-                    }
+                    values = GetValues(arg.Substring(1).ToLower());
                 }
                 else if (values != null)
                 {

@@ -353,8 +353,6 @@ namespace RCEngineLib
         public static bool operator !=(DiscPhysicalType t, PhysicalMediaType m) { return !(t == m); }
         public static bool operator ==(DiscPhysicalType t, PhysicalType m) { return t.Dvd && m == RCEngineLib.PhysicalType.pt_DVD; }
         public static bool operator !=(DiscPhysicalType t, PhysicalType m) { return !(t == m); }
-        public override bool Equals(object obj) { return obj is DiscPhysicalType && ((DiscPhysicalType)obj)._type == _type; }
-        public override int GetHashCode() { return (int)_type; }
         public override string ToString() { return _type.ToString(); }
     }
 

@@ -149,7 +149,7 @@ namespace Valletra.RCPlugin.RcTools
             }
             ErrorData.Text = sb.ToString();
             ErrorData.ErrorButtons = ErrorButtons.BUTTON_CANCEL | ErrorButtons.BUTTON_TRYAGAIN;
-            ErrorData.ShowAdvanced = true;
+            ErrorData.ShowAdvanced = true; 
             ErrorData.AdvancedText = DiscTaskHelper.GetSenseError(error);
 
             TaskState = TaskState.TASK_STATE_ERROR;

@@ -812,6 +812,7 @@ namespace Valletra.PluginFramework
             SHGetFolderLocation(IntPtr.Zero, CSIDL_COMMON_APPDATA, IntPtr.Zero, 0, out pidltype);
             StringBuilder sb = new StringBuilder(256);
             SHGetPathFromIDList(pidltype, sb);
+            Marshal.FreeCoTaskMem(pidltype);
 
             String strPath = Path.Combine(sb.ToString(), CompanyName);
             String strFilePath = Path.Combine(strPath, ProductName);
@@ -1935,6 +1936,16 @@ namespace Valletra.PluginFramework
                             if (0 == string.Compare(p.Key, reloadedPluginKey, false))
                             {
                                 Current.PluginList.Remove(p);
+                                // AddPlugin adds these again from the newly loaded plugin.
+                                Current.ReadOnlySettings.Remove(p.Key);
+                                foreach (OptionTask optionItem in p.OptionItems)
+                                {
+                                    Current.OptionTaskList.Remove(optionItem);
+                                }
+                                foreach (Service serviceItem in p.ServiceItems)
+                                {
+                                    Current.ServiceList.Remove(serviceItem);
+                                }
                                 TraceOut.Info("Remove: Plugin (" + p.ToString() + ")");
                                 break;
                             }

@@ -202,7 +202,7 @@ namespace Valletra.RCPlugin.Copy
                 && !_discTask.drive.DVD9Recorder)
             {
                 sb.Append((string)TryFindResource("Copy_NoDVDDLSupport"));
-                haveSpecificText = false;
+                haveSpecificText = true;
             }
             else
                 if ((mediaType & NeedMediaType.NM_Blank) != 0

@@ -609,7 +609,7 @@ namespace Valletra.RCPlugin.Copy
 					&& !_currentDiscTask.drive.DVD9Recorder)
 			{
 				causeText.Append((string)this.TryFindResource("Copy_NoDVDDLSupport"));
-				causeError = false;
+				causeError = true;
 			}
 
 			// If ANY DVD-R DL test.  Not supported.  ANY type media in ANY drive.

@@ -25,6 +25,7 @@ namespace Valletra.RCPlugin.RcTools
         DispatcherTimer _IntervalTimer = null;
 
         bool _PreGapHandled = false;
+        DiscPx _PreGapDisc = null;
         bool _ReadingDisc = false;
         bool _FlagClose = false;
         string _CurrentDrivePath = null;
@@ -728,12 +729,11 @@ namespace Valletra.RCPlugin.RcTools
 
         /// <summary>
         /// At most one PreGap query runs per disc. _PreGapHandled is cleared only on new media, no
-        /// media or a drive change. While it is set, this returns null and the caller keeps the
-        /// basic disc.
+        /// media or a drive change. While it is set, this returns the disc that query read.
         /// </summary>
         protected DiscPx GetPreGapDiscIfNeeded(DrivePx drive, DiscPx disc)
         {
-            DiscPx preGapDisc = null;
+            DiscPx preGapDisc = _PreGapHandled ? _PreGapDisc : null;
 
             if (disc != null && disc.Valid && !_PreGapHandled && IsEligibleForPreGapQuery(disc))
             {
@@ -743,7 +743,7 @@ namespace Valletra.RCPlugin.RcTools
                     _DiscInfo.NumberOfTracksOrZones = GetPluginString("StrPleaseWait"); 
                 }
 
-                preGapDisc = drive.get_Disc(DiscInfoType.PreGap);
+                preGapDisc = _PreGapDisc = drive.get_Disc(DiscInfoType.PreGap);
                 _PreGapHandled = true;
             }
 

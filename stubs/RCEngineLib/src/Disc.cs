@@ -16,7 +16,6 @@ namespace RCEngineLib
     {
         private const string LockFile = "inuse.lock";
         private FileStream _lock;
-        private DateTime _preGapsRead;     // when the disc.xml was written whose pregaps were read
 
         internal DrivePx(int index, string folder)
         {
@@ -45,19 +44,10 @@ namespace RCEngineLib
             return FullDescription;
         }
 
-        /// <summary>
-        /// Reads the disc now in the drive; Valid is false when the drive is empty. Pregaps, once a
-        /// PreGap query has read them, come with every query until the disc changes.
-        /// </summary>
+        /// <summary>Reads the disc now in the drive; Valid is false when the drive is empty.</summary>
         public DiscPx get_Disc(DiscInfoType infoType = DiscInfoType.Basic)
         {
-            string file = System.IO.Path.Combine(Path, "disc.xml");
-            DateTime written = File.GetLastWriteTimeUtc(file);
-            if (infoType == DiscInfoType.PreGap)
-            {
-                _preGapsRead = written;
-            }
-            return DiscPx.FromXml(Media.Load(file), Path, _preGapsRead == written);
+            return DiscPx.FromXml(Media.Load(System.IO.Path.Combine(Path, "disc.xml")), Path, infoType == DiscInfoType.PreGap);
         }
 
         /// <summary>False while a task of this or another process holds the drive; inUseApp names that process.</summary>

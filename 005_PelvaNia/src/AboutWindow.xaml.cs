@@ -271,7 +271,8 @@ namespace PelvaNia
                 entry = new ModuleInfo(Path.Combine(cdCfgPath, "px.dll"));
                 ModuleInfo pxDrv = new ModuleInfo(Path.Combine(cdCfgPath, "pxdrv.dll"));
 
-                string versionStr = entry.Version.Remove(entry.Version.LastIndexOf('.'));
+                int lastDot = entry.Version.LastIndexOf('.');
+                string versionStr = (lastDot >= 0) ? entry.Version.Remove(lastDot) : entry.Version;
                 entry.Version = string.Format("{0}a, {1}", versionStr, pxDrv.FileBuild);
                 entry.DisplayName = "PX Engine";
                 Modules.Add(entry);

@@ -248,6 +248,7 @@ namespace PelvaNia
                 if (regKey != null)
                 {
                     regKey.SetValue("EnableOnlineCategory", regValue, RegistryValueKind.DWord);
+                    regKey.Close();
                 }
             }
             catch (Exception ex)

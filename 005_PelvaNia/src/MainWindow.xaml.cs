@@ -445,6 +445,7 @@ namespace PelvaNia
                     IntPtr hWnd = wih.Handle;
                     System.Drawing.Graphics graphics = System.Drawing.Graphics.FromHwnd(hWnd);
                     s_DpiX = graphics.DpiX;
+                    graphics.Dispose();
                 }
 
                 // At 120 DPI or more on this 1280-wide screen, the window is also marked maximized
@@ -665,6 +666,7 @@ namespace PelvaNia
                         returnVal = ((int)regObj) == 1;
                         UTrace.TraceOut.Info(string.Format("Found HKLM EnableOnlineCategory value of {0}", returnVal));
                     }
+                    mRegKey.Close();
                 }
             }
             catch (Exception ex)
@@ -698,6 +700,7 @@ namespace PelvaNia
                         valFromRegistry = ((int)valueAlreadySaved) == 1;
                         UTrace.TraceOut.Info(string.Format("Found HKCU EnableOnlineCategory value of {0}", valFromRegistry));
                     }
+                    mCurrentUserKey.Close();
                 }
 
                 // if value does not exist in user key, try hklm
@@ -2030,6 +2033,8 @@ namespace PelvaNia
                     UTrace.TraceOut.Error("{0} - Skipping launch, Launch Path is empty", taskSelected.TaskInfo.DisplayName);
                 }
 
+                // The started program keeps running; only this process handle is released.
+                oProcess.Dispose();
                 UTrace.TraceOut.Info("{0} - Started", taskSelected.TaskInfo.DisplayName);
             }
             else

@@ -432,7 +432,8 @@ namespace PelvaNia
 
 				_MsgBox.ShowDialog();
 
-				if (MessageBoxResult.Yes	== _MsgBox.MessageBoxResult)
+				// A job that failed or ended while the box was open is left as it is.
+				if (MessageBoxResult.Yes	== _MsgBox.MessageBoxResult && this.TaskUIState == TaskUIState.Progress)
 				{
 					// Shows the cancelled view before the cancel command runs. CommandTarget must
 					// be an IInputElement or the cast throws.

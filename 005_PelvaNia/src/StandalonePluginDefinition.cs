@@ -46,9 +46,10 @@ namespace PelvaNia
                 readerSettings.IgnoreProcessingInstructions = true;
                 readerSettings.IgnoreWhitespace = true;
 
+                XmlReader reader = null;
                 try
                 {
-                    XmlReader reader = XmlReader.Create( Plugin, readerSettings );
+                    reader = XmlReader.Create( Plugin, readerSettings );
                     XmlDocument xDoc = new XmlDocument();
                     xDoc.Load( reader );
 
@@ -69,7 +70,7 @@ namespace PelvaNia
 
                         XmlElement menuchild = element.SelectSingleNode( "/Plugin/ShowMenu" ) as XmlElement;
                         // Accepts "true" or "false" in any letter case. Other text throws
-                        // FormatException, which is caught below, so later elements are not read.
+                        // FormatException, which is caught below and makes the definition invalid.
                         if (menuchild != null)
                             _ShowMenu = Convert.ToBoolean( menuchild.InnerText );
 
@@ -83,14 +84,18 @@ namespace PelvaNia
                                 _Dependencies.Add( depnode.InnerText );
                         }
                     }
-
-                    reader.Close();
                 }
                 catch (Exception ex)
                 {
-                    // On any read or parse error, values already read are kept and the rest stay
-                    // default.
+                    // On any read or parse error the definition is not valid, so startup falls
+                    // back to the full plugin scan.
                     TraceOut.Error( ex );
+                    _Assembly = string.Empty;
+                }
+                finally
+                {
+                    if (reader != null)
+                        reader.Close();
                 }
             }
         }

@@ -412,6 +412,7 @@ namespace PelvaNia
                         bUseAtob = ((int)setting == 1 ? true : false);
                         UTrace.TraceOut.Info("Found HKCU EnableOnlineCategory value of {0}", bUseAtob);
                     }
+                    key.Close();
                 }
 
                 if (setting == null)
@@ -453,6 +454,7 @@ namespace PelvaNia
                         bUseAtob = ((int)setting == 1 ? true : false);
                         UTrace.TraceOut.Info("Found HKLM EnableOnlineCategory value of {0},{0}", bUseAtob, Settings.Default.EnableOnlineCategory);
                     }
+                    key.Close();
                 }
             }
             catch (Exception exc)

@@ -1926,7 +1926,11 @@ namespace PelvaNia
             // launch.
             if (taskSelected.IsGrayLauncher && !string.IsNullOrEmpty(taskSelected.GrayURL))
             {
-                Process.Start(taskSelected.GrayURL);
+                Process grayProcess = Process.Start(taskSelected.GrayURL);
+                if (grayProcess != null)
+                {
+                    grayProcess.Dispose();
+                }
                 return;
             }
 

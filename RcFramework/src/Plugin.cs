@@ -438,27 +438,27 @@ namespace Valletra.PluginFramework
 
 				if (taskItem as EmbeddedTask != null)
 				{
-					task.TaskType = 0;
+					task.TaskType = (int)TaskTypeEnum.EmbeddedTask;
 				}
 				else if (taskItem as OptionTask != null)
 				{
-					task.TaskType = 1;
+					task.TaskType = (int)TaskTypeEnum.OptionTask;
 				}
 				else if (taskItem as MenuTask != null)
 				{
-					task.TaskType = 2;
+					task.TaskType = (int)TaskTypeEnum.MenuTask;
 				}
 				else if (taskItem as GuidePageTask != null)
 				{
-					task.TaskType = 3;
+					task.TaskType = (int)TaskTypeEnum.GuidePageTask;
 				}
 				else if (taskItem as ContentTask != null)
 				{
-					task.TaskType = 4;
+					task.TaskType = (int)TaskTypeEnum.ContentTask;
 				}
 				else if (taskItem as LauncherTask != null)
 				{
-					task.TaskType = 5;
+					task.TaskType = (int)TaskTypeEnum.LauncherTask;
 				}
 
 				task.TrialFeatureName = taskItem.TrialFeatureName;

@@ -283,7 +283,7 @@ namespace Valletra.PluginFramework
 			// Save task information
 			foreach (Task item in pluginItem.TaskItems)
 			{
-				if (item != null && item != null)
+				if (item != null)
 				{
 					ContentTask contentTaskItem = item as ContentTask;
 					if (contentTaskItem != null && contentTaskItem.ClassAssembly == null)
@@ -332,7 +332,7 @@ namespace Valletra.PluginFramework
 				if (item != null)
 				{
 					// If class assembly of option task is null, set it to class assembly of plug-in
-					ContentTask contentTaskItem = (ContentTask)item;
+					ContentTask contentTaskItem = item;
 					if (contentTaskItem != null && contentTaskItem.ClassAssembly == null)
 					{
 						contentTaskItem.ClassAssembly = pluginItem.GetType().Assembly;
@@ -412,7 +412,7 @@ namespace Valletra.PluginFramework
 			{
 				task = pluginsInformationTask.NewTaskInforRow();
 				task.CategoryKey = taskItem.CategoryKey;
-				task.CategoryFeaturedTasksPriority = (int)taskItem.CategoryFeaturedTasksPriority;
+				task.CategoryFeaturedTasksPriority = taskItem.CategoryFeaturedTasksPriority;
 				task.Description = taskItem.Description;
 				task.DisplayName = taskItem.DisplayName;
 				task.FrequentTasksPriority = Convert.ToInt32(taskItem.FrequentTasksPriority);

@@ -1058,8 +1058,8 @@ namespace Valletra.PluginFramework
             {
                 lcid = CultureInfo.CurrentUICulture.LCID;
             }
-            CultureInfo nn = new CultureInfo(lcid);
-            lanName = nn.ThreeLetterWindowsLanguageName;
+            CultureInfo culture = new CultureInfo(lcid);
+            lanName = culture.ThreeLetterWindowsLanguageName;
             return lanName;
         }
         public void FindPlugins(Boolean needPluginInforFiles, Boolean isFirstLaunch)

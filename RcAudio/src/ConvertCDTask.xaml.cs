@@ -173,8 +173,7 @@ namespace RcAudio
 				return;
 
 			// Resources
-			string resourceKey = "MyDriveList";
-			DriveList dl = this.Resources[resourceKey] as DriveList;
+			DriveList dl = this.Resources["MyDriveList"] as DriveList;
 
 			foreach (DriveItem item in dl)
 			{

@@ -778,7 +778,7 @@ namespace RcAudio
 		{
 			taskUI.ErrorData.Reset();
 			bool bEject = false;
-			bool bCounter = true;
+			bool bShowError = true;
 			switch (error)
 			{
 				case ProjectResultType.PRET_GRACE_NO_QUERY_RESULT:
@@ -807,7 +807,7 @@ namespace RcAudio
 				case ProjectResultType.PRET_UNRECOGNIZED_FILES:
 				case ProjectResultType.PRET_EXTRACT_CANCELED:
 					// These results show no error panel. The state returns to Undefined instead.
-					bCounter = false;
+					bShowError = false;
 					break;
 				case ProjectResultType.PRET_BADDISK:
 				case ProjectResultType.PRET_MEDIA_WRITEPROTECT:
@@ -840,7 +840,7 @@ namespace RcAudio
 				discTask.drive.Eject(false);
 			}
 
-			if (bCounter)
+			if (bShowError)
 			{
 				taskUI.TaskUIState = TaskUIState.Error;
 			}

@@ -537,12 +537,10 @@ namespace RcAudio
 
 		void _DiscTask_OnProgress(RCEngineLib.TaskProgressPx progress)
 		{
-			// The extract task is used as a DiscTaskPx here only to read its drive.
-			RCEngineLib.DiscTaskPx task = _ExtractTask as RCEngineLib.DiscTaskPx;
 			ProgressData.Percent = progress.Percent;
 			ProgressData.SpeedValuesVisibility = Visibility.Hidden;
 			ProgressData.AdditionalText = AudioHelper.GetConvertProgressAddtionalText(_ExtractTask, _IndexOfCurrentlyExtractingTrack);
-			ProgressData.DriveText = task.drive.GetDescription(PluginMgr.Current.Language);
+			ProgressData.DriveText = _ExtractTask.drive.GetDescription(PluginMgr.Current.Language);
 			// While the engine reports more than 30 seconds left, the estimate is recomputed only
 			// on every third progress call and counted down by one in between. The first call
 			// recomputes, since _TickCount starts at 0. The reset to 0 plus the increment below

@@ -432,7 +432,6 @@ namespace RcAudio
 
 		private void _ExtractTask_OnFileReplace(string FilePath, int numberOfCollisions, out RCEngineLib.ReplaceResultType replacetype)
 		{
-			string full = FilePath.TrimEnd(Path.VolumeSeparatorChar);
 			string directory = Path.GetDirectoryName(FilePath).TrimEnd(Path.VolumeSeparatorChar);
 			string fileName = Path.GetFileName(FilePath);
 			string strMessage;

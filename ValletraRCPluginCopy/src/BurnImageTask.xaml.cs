@@ -376,7 +376,7 @@ namespace Valletra.RCPlugin.Copy
             // the canceling text instead of a phase.
             _cancelBurn = true;
 
-            ((IDiscTaskPx)_discTask).cancel();
+            _discTask.cancel();
         }
 
         /// <summary>

@@ -413,7 +413,7 @@ namespace Valletra.RCPlugin.Copy
 			{
 				ConfigureDirectCopyJob(StartDiscTaskType.sdt_Verify);
 
-				DiscTaskPx task = _discCopyTask as DiscTaskPx;
+				DiscTaskPx task = _discCopyTask;
 				ProjectResultType err = task.Start(StartDiscTaskType.sdt_Verify);
 				if (err != ProjectResultType.prjNone)
 				{
@@ -446,7 +446,7 @@ namespace Valletra.RCPlugin.Copy
                 	return;
                 }
 
-				_currentDiscTask = _createImageTask as DiscTaskPx;
+				_currentDiscTask = _createImageTask;
 				err = _currentDiscTask.Start(StartDiscTaskType.sdt_Create);
 			}
 			else
@@ -461,7 +461,7 @@ namespace Valletra.RCPlugin.Copy
                 	EnableControls();
                 	return;
                 }
-				_currentDiscTask = _discCopyTask as DiscTaskPx;
+				_currentDiscTask = _discCopyTask;
 				err = _currentDiscTask.Start(StartDiscTaskType.sdt_Normal);
 
 				// Verify is decided only after a successful start, once _currentDiscTask points at
@@ -685,8 +685,8 @@ namespace Valletra.RCPlugin.Copy
 
 		public void discTask_OnProgress(TaskProgressPx progress)
 		{
-			ProgressData.CurrentSpeed = (double)progress.CurrentSpeed;
-            ProgressData.TargetSpeed = (double)progress.TargetSpeed;
+			ProgressData.CurrentSpeed = progress.CurrentSpeed;
+            ProgressData.TargetSpeed = progress.TargetSpeed;
             ProgressData.Percent = progress.Percent;
 			ProgressData.SecondsLeft = progress.TimeLeft;
             ProgressData.AdditionalText = DiscTaskHelper.FormatProgressTextKB(progress);

@@ -40,7 +40,7 @@ namespace Valletra.RCPlugin.Copy
             {
                 // When the designer hosts the control there is no plugin manager, so one is
                 // created first; the engine lookup below needs PluginMgr.Current.
-                if (DesignerProperties.GetIsInDesignMode((DependencyObject)this) &&
+                if (DesignerProperties.GetIsInDesignMode(this) &&
                     PluginMgr.Current == null)
                 {
                     base.IntializePluginMgrForDesigner(new Valletra.RCPlugin.RcBurnSupport.MyPlugin());
@@ -276,7 +276,7 @@ namespace Valletra.RCPlugin.Copy
                     case 0xE0002023: // Not enough disk space for the image
                         ErrorData.Reset();
                         ErrorData.ErrorButtons = ErrorButtons.OkCancel;
-                        ErrorData.Text = string.Format(TryFindResource("RcsErrDiskSpace") as string, DiscTaskHelper.FormatKB((long)_createImageTask.NeededKB));
+                        ErrorData.Text = string.Format(TryFindResource("RcsErrDiskSpace") as string, DiscTaskHelper.FormatKB(_createImageTask.NeededKB));
                         this.TaskState = TaskState.Warning;
                         break;
                     default:
@@ -408,10 +408,10 @@ namespace Valletra.RCPlugin.Copy
             // Local copy of the field, used for the rest of this handler.
             RCEngineLib.DiscTaskPx _discTask = this._discTask;
 
-            this.ProgressData.CurrentSpeed = (double)progress.CurrentSpeed;
+            this.ProgressData.CurrentSpeed = progress.CurrentSpeed;
             this.ProgressData.Percent = progress.Percent;
             this.ProgressData.SecondsLeft = progress.TimeLeft;
-            this.ProgressData.TargetSpeed = (double)progress.TargetSpeed;
+            this.ProgressData.TargetSpeed = progress.TargetSpeed;
 
             this.ProgressData.AdditionalText = DiscTaskHelper.FormatProgressTextKB(progress);
 

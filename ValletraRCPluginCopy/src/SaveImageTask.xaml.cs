@@ -271,9 +271,9 @@ namespace Valletra.RCPlugin.Copy
             ProjectResultType result = _discTask.Start(StartDiscTaskType.startDiscTaskCreateImage);
             if (result != ProjectResultType.projectResult_OK)
             {
-                switch ((uint)result)
+                switch (result)
                 {
-                    case 0xE0002023: // Not enough disk space for the image
+                    case ProjectResultType.kePR_NotEnoughSpaceForGI_OnTemporaryDrive: // Not enough disk space for the image
                         ErrorData.Reset();
                         ErrorData.ErrorButtons = ErrorButtons.OkCancel;
                         ErrorData.Text = string.Format(TryFindResource("RcsErrDiskSpace") as string, DiscTaskHelper.FormatKB(_createImageTask.NeededKB));
@@ -301,7 +301,7 @@ namespace Valletra.RCPlugin.Copy
             bool cancelParam = false;
             DriveList MyDriveList = Resources["MyDriveList"] as DriveList;
             DrivePx burner = MyDriveList.GetSelectedDrive();
-            DiscPx disc = burner.get_Disc(0);
+            DiscPx disc = burner.get_Disc(DiscInfoType.dit_Reserved);
 
             // Check whether the drive supports burning DVD-R double layer media.
             if (disc.Valid &&

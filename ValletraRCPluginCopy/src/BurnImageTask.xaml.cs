@@ -65,14 +65,11 @@ namespace Valletra.RCPlugin.Copy
 
             if (this._engine == null)
             {
-                string rcSubName = "RCEngine";
-
                 // This dialog is shown in red if an error occurs initializing RCEngine
-                string str = "RcsErrInitializing";
                 Object[] msgArgs = new object[2];
-                msgArgs[0] = rcSubName;
+                msgArgs[0] = "RCEngine";
                 msgArgs[1] = System.Windows.Application.Current.MainWindow.Title;
-                MessageBoxWindow.Show(DiscTaskHelper.LoadString(str, msgArgs), MessageBoxButton.OK, MessageBoxImage.Hand);
+                MessageBoxWindow.Show(DiscTaskHelper.LoadString("RcsErrInitializing", msgArgs), MessageBoxButton.OK, MessageBoxImage.Hand);
 
                 // Throw an exception here so the plugin is not loaded.  We cannot function without loading RCEngine.
                 throw new System.SystemException("RCEngine failed to start.");
@@ -312,8 +309,6 @@ namespace Valletra.RCPlugin.Copy
         /// <param name="progress">Object that provides progress status during tasks such as recording</param>
         public void discTask_OnProgress(TaskProgressPx progress)
         {
-            var recorder = _recordImageTask as DiscTaskPx;
-
             // Assigning to strings like _CurrentSpeed.Text causes a small memory leak.  Better to use what is already
             // been done like here.
             ProgressData.CurrentSpeed = progress.CurrentSpeed;
@@ -322,7 +317,7 @@ namespace Valletra.RCPlugin.Copy
             ProgressData.SecondsLeft = progress.TimeLeft;
             ProgressData.TargetSpeed = progress.TargetSpeed;
             ProgressData.AdditionalText = DiscTaskHelper.FormatProgressTextKB(progress);
-            ProgressData.DriveText = recorder.drive.GetDescription(PluginMgr.Current.Language);
+            ProgressData.DriveText = _recordImageTask.drive.GetDescription(PluginMgr.Current.Language);
 
             // The first progress event moves the view to busy. The check avoids resetting the
             // state on every progress tick.

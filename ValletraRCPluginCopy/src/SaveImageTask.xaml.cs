@@ -405,9 +405,6 @@ namespace Valletra.RCPlugin.Copy
 
         public void discTask_OnProgress(TaskProgressPx progress)
         {
-            // Local copy of the field, used for the rest of this handler.
-            RCEngineLib.DiscTaskPx _discTask = this._discTask;
-
             this.ProgressData.CurrentSpeed = progress.CurrentSpeed;
             this.ProgressData.Percent = progress.Percent;
             this.ProgressData.SecondsLeft = progress.TimeLeft;

@@ -457,11 +457,11 @@ namespace Valletra.RCPlugin.Copy
             browseForImageDialog.RestoreDirectory = true;
 
             // Get the last browsed directory or use the default image directory
-            string browseIndex = Properties.Settings.Default.LastBrowseDir;
-            if (String.IsNullOrEmpty(browseIndex))
+            string browseDir = Properties.Settings.Default.LastBrowseDir;
+            if (String.IsNullOrEmpty(browseDir))
             {
                 // Use the documents folder
-                browseIndex = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+                browseDir = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
             }
 
             // Update for the currently selected item if there is one
@@ -469,9 +469,9 @@ namespace Valletra.RCPlugin.Copy
             {
                 // Let use the current image selected if there is one.
                 browseForImageDialog.FileName = _SelectImage.SelectedItem.ToString();
-                browseIndex = System.IO.Path.GetDirectoryName(_SelectImage.SelectedItem.ToString());
+                browseDir = System.IO.Path.GetDirectoryName(_SelectImage.SelectedItem.ToString());
             }
-            browseForImageDialog.InitialDirectory = browseIndex;
+            browseForImageDialog.InitialDirectory = browseDir;
 
             // This dialog is modal and not a child window, but the code behind sets the PresentationSource which will in
             // turn capture TopLevelWindow and set it to this.  Use dialog class for any child windows and the CW2 way to

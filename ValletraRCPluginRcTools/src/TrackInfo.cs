@@ -97,20 +97,20 @@ namespace Valletra.RCPlugin.RcTools
                         // This gives whole seconds at 75 sectors a second. The remainder, 0 to 74,
                         // becomes tenths of a second, rounded half up and carried into the seconds.
                         // PreGap 112 gives 1 second, remainder 37 (0.49 s), digit 5; 74 gives (1.0).
-                        int pregapIndex = Math.Abs(_PreGap) / 75;
-                        int pregapSector = Math.Abs(_PreGap) - (pregapIndex * 75);
-                        int pregapFrame = pregapSector * 10 / 75;
-                        pregapSector = pregapSector * 10 - (75 * pregapFrame);   // Reusing this var for speed.
+                        int pregapSeconds = Math.Abs(_PreGap) / 75;
+                        int pregapSector = Math.Abs(_PreGap) - (pregapSeconds * 75);
+                        int pregapTenths = pregapSector * 10 / 75;
+                        pregapSector = pregapSector * 10 - (75 * pregapTenths);   // Reusing this var for speed.
                         if (pregapSector * 2 >= 75)
                         {
-                            pregapFrame++;
-                            if (pregapFrame == 10)
+                            pregapTenths++;
+                            if (pregapTenths == 10)
                             {
-                                pregapFrame = 0;
-                                pregapIndex++;
+                                pregapTenths = 0;
+                                pregapSeconds++;
                             }
                         }
-                        pregap = string.Format("({0:D}.{1:D}) - ", pregapIndex, pregapFrame);
+                        pregap = string.Format("({0:D}.{1:D}) - ", pregapSeconds, pregapTenths);
                     }
                     start = pregap + time + sector;
                 }
@@ -160,7 +160,7 @@ namespace Valletra.RCPlugin.RcTools
                 if (InfoType != TrackInfoType.DiscHeader && InfoType != TrackInfoType.SessionHeader)
                 {
                     string len = "";
-                    string lent = string.Format("({0:D6})", _Length);
+                    string sectors = string.Format("({0:D6})", _Length);
                     if (InfoType == TrackInfoType.AudioTrack)
                     {
                         len = ConvertSectorsToTimeString(_Length);
@@ -170,7 +170,7 @@ namespace Valletra.RCPlugin.RcTools
                         // Two KB per sector, so 1000 sectors pass 2000 KB and show as 1.9 MB.
                         len = GetSizeString(_Length*2);     // Calculation assumes Mode 1
                     }
-                    length = len + lent;
+                    length = len + sectors;
                 }
                 return length;
             }

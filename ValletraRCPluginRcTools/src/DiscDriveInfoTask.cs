@@ -425,26 +425,26 @@ namespace Valletra.RCPlugin.RcTools
                             // For example, 2560 KB gives 2 MB and 512 KB, and 512 * 10 / 1024 gives 5.
                             // The remainder is 0 to 1023, so the second figure runs from 0 to 9.
                             int freeMB = (int)(disc.FreeKB / 1024);
-                            int freeKB = (int)(disc.FreeKB - (freeMB * 1024)) * 10 / 1024;
+                            int freeTenths = (int)(disc.FreeKB - (freeMB * 1024)) * 10 / 1024;
                             int usedMB = (int)(disc.UsedKB / 1024);
-                            int usedKB = (int)(disc.UsedKB - (usedMB * 1024)) * 10 / 1024;
+                            int usedTenths = (int)(disc.UsedKB - (usedMB * 1024)) * 10 / 1024;
 
                             int freeSectors = disc.Free;
                             int usedSectors = disc.Used;
 
                             // True when the logical type has the DataAppendable or Blank bit set,
                             // meaning the disc can still take data.
-                            bool hasData = ((disc.LogicalType & MediaLogicalType.DataAppendable) != 0 || (disc.LogicalType & MediaLogicalType.Blank) != 0);
+                            bool isAppendable = ((disc.LogicalType & MediaLogicalType.DataAppendable) != 0 || (disc.LogicalType & MediaLogicalType.Blank) != 0);
 
                             // Only the free figures are zeroed. Used MB, KB and sectors are still
                             // shown as reported.
-                            if (!GetDiscIsDLA(disc) && !hasData)   // special cases where reported free and used sector values are incorrect
+                            if (!GetDiscIsDLA(disc) && !isAppendable)   // special cases where reported free and used sector values are incorrect
                             {
-                                freeMB = freeKB = freeSectors = 0;
+                                freeMB = freeTenths = freeSectors = 0;
                             }  
   
-                            _DiscInfo.FreeSpace = string.Format(GetPluginString("StrDiscMBNSectors"), freeMB, freeKB, freeSectors);
-                            _DiscInfo.UsedSpace = string.Format(GetPluginString("StrDiscMBNSectors"), usedMB, usedKB, usedSectors);
+                            _DiscInfo.FreeSpace = string.Format(GetPluginString("StrDiscMBNSectors"), freeMB, freeTenths, freeSectors);
+                            _DiscInfo.UsedSpace = string.Format(GetPluginString("StrDiscMBNSectors"), usedMB, usedTenths, usedSectors);
 
                             // The disc header row is added first. Session rows are then inserted
                             // before the first track of each session.

@@ -199,8 +199,7 @@ namespace Valletra.RCPlugin.RcTools
             int secs = sectors / 75;
             int mins = secs / 60;
             int right = secs - (mins * 60);
-            string lengthDisplay = string.Format("{0:D}:{1:D2} ", mins, right);
-            return lengthDisplay;
+            return string.Format("{0:D}:{1:D2} ", mins, right);
         }
         /// <summary>
         /// Needs Application.Current and the RcsKB and RcsMB string resources, each taking the

@@ -366,11 +366,11 @@ namespace PelvaNia
                 // below 720; otherwise it takes 720 - 30 = 690.
                 if (width == 1280 && height == _Wnd720Height)
                 {
-                    double tmp = Screen.PrimaryScreen.WorkingArea.Height;
-                    if (height > tmp)
+                    double workingAreaHeight = Screen.PrimaryScreen.WorkingArea.Height;
+                    if (height > workingAreaHeight)
                     {
-                        this.MinHeight = tmp;
-                        this.Height = tmp;
+                        this.MinHeight = workingAreaHeight;
+                        this.Height = workingAreaHeight;
                     }
                     else
                     {

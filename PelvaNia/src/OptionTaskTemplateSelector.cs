@@ -51,8 +51,8 @@ namespace PelvaNia
         /// </summary>
         private object GetPreviousItem(object item, DependencyObject container)
         {
-            FrameworkElement container2 = container as FrameworkElement;
-            CollectionViewSource viewSource = container2.TryFindResource("RcrOptionTasksGroupViewSource") as CollectionViewSource;
+            FrameworkElement element = container as FrameworkElement;
+            CollectionViewSource viewSource = element.TryFindResource("RcrOptionTasksGroupViewSource") as CollectionViewSource;
             ListCollectionView theList = viewSource.View as ListCollectionView;
             int idx = theList.IndexOf(item);
             --idx;

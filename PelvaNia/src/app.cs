@@ -322,11 +322,11 @@ namespace PelvaNia
                 bRunCmdLineProcess = CheckCommandLineFilesOnly(e.Args);
                 if (bRunCmdLineProcess || !ProcessCommandLine(e.Args))
                 {
-                    string AtupKey = Settings.Default.StartupKey;
-                    if (!String.IsNullOrEmpty(AtupKey))
+                    string startupKey = Settings.Default.StartupKey;
+                    if (!String.IsNullOrEmpty(startupKey))
                     {
                         //Navigate to startup page
-                        (Application.Current.MainWindow as MainWindow).Navigate(AtupKey);
+                        (Application.Current.MainWindow as MainWindow).Navigate(startupKey);
                     }
                     else
                     {
@@ -398,7 +398,7 @@ namespace PelvaNia
         /// </summary>
         private static void LoadOnlineCategorySettingFromRegistry()
         {
-            bool bUseAtob = Settings.Default.EnableOnlineCategory;
+            bool bEnableOnlineCategory = Settings.Default.EnableOnlineCategory;
 
             try
             {
@@ -409,8 +409,8 @@ namespace PelvaNia
                     setting = key.GetValue("EnableOnlineCategory");
                     if ((setting != null) && (setting is int))
                     {
-                        bUseAtob = ((int)setting == 1 ? true : false);
-                        UTrace.TraceOut.Info("Found HKCU EnableOnlineCategory value of {0}", bUseAtob);
+                        bEnableOnlineCategory = ((int)setting == 1 ? true : false);
+                        UTrace.TraceOut.Info("Found HKCU EnableOnlineCategory value of {0}", bEnableOnlineCategory);
                     }
                     key.Close();
                 }
@@ -418,7 +418,7 @@ namespace PelvaNia
                 if (setting == null)
                 {
                     // check for group policy setting
-                    bUseAtob = GetDefaultOnlineCategorySettingFromRegistry(bUseAtob);
+                    bEnableOnlineCategory = GetDefaultOnlineCategorySettingFromRegistry(bEnableOnlineCategory);
                 }
             }
             catch (Exception exc)
@@ -426,10 +426,10 @@ namespace PelvaNia
                 UTrace.TraceOut.Error(exc);
             }
 
-            if (bUseAtob != Settings.Default.EnableOnlineCategory)
+            if (bEnableOnlineCategory != Settings.Default.EnableOnlineCategory)
             {
-                UTrace.TraceOut.Info("Overriding EnableOnlineCategory value with registry value of {0}", bUseAtob);
-                Settings.Default.EnableOnlineCategory = bUseAtob;
+                UTrace.TraceOut.Info("Overriding EnableOnlineCategory value with registry value of {0}", bEnableOnlineCategory);
+                Settings.Default.EnableOnlineCategory = bEnableOnlineCategory;
                 Settings.Default.Save();
             }
         }
@@ -440,7 +440,7 @@ namespace PelvaNia
         /// </summary>
         internal static bool GetDefaultOnlineCategorySettingFromRegistry(bool defaultValue)
         {
-            bool bUseAtob = defaultValue;
+            bool bEnableOnlineCategory = defaultValue;
 
             try
             {
@@ -451,8 +451,8 @@ namespace PelvaNia
                     object setting = key.GetValue("EnableOnlineCategory");
                     if ((setting != null) && (setting is int))
                     {
-                        bUseAtob = ((int)setting == 1 ? true : false);
-                        UTrace.TraceOut.Info("Found HKLM EnableOnlineCategory value of {0},{0}", bUseAtob, Settings.Default.EnableOnlineCategory);
+                        bEnableOnlineCategory = ((int)setting == 1 ? true : false);
+                        UTrace.TraceOut.Info("Found HKLM EnableOnlineCategory value of {0},{0}", bEnableOnlineCategory, Settings.Default.EnableOnlineCategory);
                     }
                     key.Close();
                 }
@@ -462,7 +462,7 @@ namespace PelvaNia
                 UTrace.TraceOut.Error(exc);
             }
 
-            return bUseAtob;
+            return bEnableOnlineCategory;
         }
 
         /// <summary>

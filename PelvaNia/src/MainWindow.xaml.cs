@@ -383,8 +383,8 @@ namespace PelvaNia
             // On a screen narrower than 1024 pixels, the width is set to the full screen width.
             if (width < _VerticalMainWndWidth)
             {
-                this.MinWidth = (int)(width);
-                this.Width = (int)(width);
+                this.MinWidth = width;
+                this.Width = width;
             }
 
             // Get the size in DPI
@@ -2139,7 +2139,7 @@ namespace PelvaNia
 
         public object WatermarkIcon
         {
-            get { return (object)GetValue(WatermarkIconProperty); }
+            get { return GetValue(WatermarkIconProperty); }
             set { SetValue(WatermarkIconProperty, value); }
         }
 

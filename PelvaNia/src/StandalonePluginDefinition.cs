@@ -79,7 +79,7 @@ namespace PelvaNia
                         {
                             // This absolute path takes Assembly entries under every DependencyList
                             // element, not only the first one found above.
-                            XmlNodeList deplist = depchild.SelectNodes( "/Plugin/DependencyList/Assembly" ) as XmlNodeList;
+                            XmlNodeList deplist = depchild.SelectNodes( "/Plugin/DependencyList/Assembly" );
                             foreach (XmlElement depnode in deplist)
                                 _Dependencies.Add( depnode.InnerText );
                         }

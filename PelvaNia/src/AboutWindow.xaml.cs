@@ -186,9 +186,7 @@ namespace PelvaNia
 
         private string GetCoreBuildString()
         {
-            string retStr = GetAppBuildInfo();
-
-            return retStr;
+            return GetAppBuildInfo();
         }
 
         private void PopulateModulesData()

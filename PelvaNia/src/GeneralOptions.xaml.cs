@@ -196,8 +196,7 @@ namespace PelvaNia
         private bool IsConnected()
         {
             int connectDescription;
-            bool online = InternetGetConnectedState(out connectDescription, 0);
-            return online;
+            return InternetGetConnectedState(out connectDescription, 0);
         }
         #endregion 
 

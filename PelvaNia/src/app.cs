@@ -614,8 +614,7 @@ namespace PelvaNia
         }
         void InitializeAppSettings()
         {
-            IReadOnlySettings AppSettings = ReadOnlySettings;
-            PluginMgr.Current.ReadOnlySettings.Add("RcAppSettings", AppSettings);
+            PluginMgr.Current.ReadOnlySettings.Add("RcAppSettings", ReadOnlySettings);
         }
         /// <summary>
         /// Each read creates a new instance.
@@ -624,10 +623,7 @@ namespace PelvaNia
         {
             get
             {
-                ReadOnlySettings settings = new ReadOnlySettings();
-                
-                IReadOnlySettings ros = settings;
-                return ros;
+                return new ReadOnlySettings();
             }
         }
         private void PromptUserToBuy()

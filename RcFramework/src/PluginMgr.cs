@@ -982,8 +982,7 @@ namespace Valletra.PluginFramework
                         task.CategoryKey = node.GetAttribute("CategoryKey");
                         task.SubCategoryKey = node.GetAttribute("SubCategoryKey");
                         task.tpid = node.GetAttribute("tpid");
-                        String URL = CreateLearnmoreURL(task.CategoryKey, task.tpid);
-                        task.GrayURL = URL;
+                        task.GrayURL = CreateLearnmoreURL(task.CategoryKey, task.tpid);
                         task.LaunchPath = "iexplorer.exe";
                         task.bUnavailable = bUnavailable;
                         TraceOut.Info("GrayPlugin File Content Key {0} , CategoryKey {1}, SubCategoryKey{2}",task.Key,task.CategoryKey,task.SubCategoryKey);
@@ -1030,8 +1029,7 @@ namespace Valletra.PluginFramework
             {
                 if (File.Exists("RCDownloadConfig.exe"))
                 {
-                    String pluginVersion = sgpluginVersion;
-                    String queryParams = CreateDownloadXmlURL(pluginVersion);
+                    String queryParams = CreateDownloadXmlURL(sgpluginVersion);
                     String fileInfo = queryParams + " \"" + strFilePath + "\"";
                     Process.Start("RCDownloadConfig.exe", fileInfo);
                 }
@@ -1047,7 +1045,6 @@ namespace Valletra.PluginFramework
         public String GetLanguageName()
         {
 
-            String lanName;
             OperatingSystem os = System.Environment.OSVersion;
             int lcid;
             if (os.Version.Major < 6)
@@ -1059,8 +1056,7 @@ namespace Valletra.PluginFramework
                 lcid = CultureInfo.CurrentUICulture.LCID;
             }
             CultureInfo culture = new CultureInfo(lcid);
-            lanName = culture.ThreeLetterWindowsLanguageName;
-            return lanName;
+            return culture.ThreeLetterWindowsLanguageName;
         }
         public void FindPlugins(Boolean needPluginInforFiles, Boolean isFirstLaunch)
         {

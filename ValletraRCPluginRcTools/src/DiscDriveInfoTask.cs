@@ -436,7 +436,7 @@ namespace Valletra.RCPlugin.RcTools
                             // meaning the disc can still take data.
                             bool isAppendable = ((disc.LogicalType & MediaLogicalType.DataAppendable) != 0 || (disc.LogicalType & MediaLogicalType.Blank) != 0);
 
-                            // Only the free figures are zeroed. Used MB, KB and sectors are still
+                            // Only the free figures are zeroed. Used MB, tenths and sectors are still
                             // shown as reported.
                             if (!GetDiscIsDLA(disc) && !isAppendable)   // special cases where reported free and used sector values are incorrect
                             {

@@ -435,10 +435,9 @@ namespace PelvaNia
 				// A job that failed or ended while the box was open is left as it is.
 				if (MessageBoxResult.Yes	== _MsgBox.MessageBoxResult && this.TaskUIState == TaskUIState.Progress)
 				{
-					// Shows the cancelled view before the cancel command runs. CommandTarget must
-					// be an IInputElement or the cast throws.
+					// Shows the cancelled view before the cancel command runs.
 					this.RaiseEvent(new RoutedEventArgs(ProgressErrorCompletePanel.ShowCancelEvent));
-					ProgressInfo.CancelCommand.Execute(null, (IInputElement)this.ProgressData.CommandTarget);
+					ProgressInfo.CancelCommand.Execute(null, this.ProgressData.CommandTarget);
 				}
 
                 _MsgBox.Close();
